@@ -1,0 +1,10 @@
+namespace Jallavik.Cms.Find.Resources
+{
+    public class DefaultResourceProviderFactory : IResourceProviderFactory
+    {
+        public IResourceProvider Create()
+        {
+            return new DefaultResourceProvider();
+        }
+    }
+}

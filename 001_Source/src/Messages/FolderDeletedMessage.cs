@@ -1,0 +1,7 @@
+namespace Jallavik.Cms.Find.Messages
+{
+    public class FolderDeletedMessage
+    {
+        public FolderId Folder { get; set; }
+    }
+}

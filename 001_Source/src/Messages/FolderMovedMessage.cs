@@ -1,0 +1,7 @@
+namespace Jallavik.Cms.Find.Messages
+{
+    public class FolderMovedMessage
+    {
+        public FolderId Folder { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Jallavik.Cms.Find.Messages
+{
+    public class TaxonomyDeletedMessage : TaxonomyMessage
+    {
+    }
+}

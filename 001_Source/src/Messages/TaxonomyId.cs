@@ -1,0 +1,28 @@
+namespace Jallavik.Cms.Find.Messages
+{
+    public class TaxonomyId
+    {
+        public TaxonomyId(long id)
+        {
+            Id = id;
+        }
+
+        public long Id { get; private set; }
+
+        public override string ToString()
+        {
+            return Id.ToString();
+        }
+
+        public override bool Equals(object obj)
+        {
+            var identifier = obj as TaxonomyId;
+            return identifier != null && identifier.Id == this.Id;
+        }
+
+        public override int GetHashCode()
+        {
+            return this.Id.GetHashCode();
+        }
+    }
+}

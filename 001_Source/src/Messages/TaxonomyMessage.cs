@@ -1,0 +1,7 @@
+namespace Jallavik.Cms.Find.Messages
+{
+    public class TaxonomyMessage
+    {
+        public TaxonomyId Category { get; set; }
+    }
+}

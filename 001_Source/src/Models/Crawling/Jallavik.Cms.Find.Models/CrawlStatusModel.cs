@@ -1,0 +1,20 @@
+using Jallavik.Cms.Find.Messages;
+using System.Xml.Serialization;
+
+namespace Jallavik.Cms.Find.Models
+{
+    public class CrawlStatusModel
+    {
+        public CrawlStatusModel()
+        {
+        }
+
+        public int TotalContents { get; set; }
+
+        public int TotalContentsDone { get; set; }
+
+        public double PercentComplete { get; set; }
+
+        public string Status { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using Jallavik.Cms.Find.Messages;
+
+namespace Jallavik.Cms.Find.Models
+{
+    public class ContentUpdateStatus
+    {
+        public ContentUpdateStatus(ContentId id)
+        {
+            this.Id = id;
+        }
+
+        public ContentId Id { get; }
+    }
+}

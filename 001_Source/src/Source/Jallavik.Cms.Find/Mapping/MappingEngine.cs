@@ -1,0 +1,9 @@
+using Jallavik.Cms.Find.Resources;
+using EPiServer.Find;
+using EPiServer.Find.Helpers.Reflection;
+using Newtonsoft.Json;
+using System.Collections.Concurrent;
+
+namespace Jallavik.Cms.Find.Mapping
+{
+}

@@ -1,0 +1,5 @@
+using EPiServer.Find;
+
+namespace Jallavik.Cms.Find.Mapping
+{
+}

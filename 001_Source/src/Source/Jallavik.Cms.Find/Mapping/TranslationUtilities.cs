@@ -1,0 +1,5 @@
+using Jallavik.Cms.Find.Models;
+
+namespace Jallavik.Cms.Find.Mapping
+{
+}

@@ -1,0 +1,7 @@
+namespace Jallavik.Cms.Find.Resources
+{
+    public interface IResourceProviderFactory
+    {
+        IResourceProvider Create();
+    }
+}

@@ -1,0 +1,22 @@
+using Jallavik.Messaging;
+using Jallavik.Messaging.InMemory;
+using System;
+using System.Collections.Concurrent;
+
+namespace Jallavik.Cms.Find
+{
+    public class ModificationMessageEmitterFactory : IModificationMessageEmitterFactory
+    {
+        private readonly InMemoryQueueStore queueStore;
+
+        public ModificationMessageEmitterFactory()
+        {
+            this.queueStore = new InMemoryQueueStore(AppDomain.CurrentDomain);
+        }
+
+        public IMessageEmitter Create()
+        {
+            return new InMemoryMessageEmitter((BlockingCollection<object>)this.queueStore.Get("modification"));
+        }
+    }
+}

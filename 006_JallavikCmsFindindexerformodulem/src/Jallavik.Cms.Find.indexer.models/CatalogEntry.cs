@@ -1,0 +1,6 @@
+namespace Jallavik.Cms.Find.Models
+{
+    public class CatalogEntry : Content
+    {
+    }
+}
