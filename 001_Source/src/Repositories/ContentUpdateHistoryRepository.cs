@@ -17,7 +17,9 @@ namespace Jallavik.Cms.Find
         public enum ContentStatus
         {
             Indexed,
-            Deleted
+            Deleted,
+            Published,
+            AddedToIndex
         }
 
         private string ConnectionString

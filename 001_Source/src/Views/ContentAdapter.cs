@@ -43,7 +43,7 @@ namespace Jallavik.Cms.Find
             content.ModificationDate = contentData.DateModified;
             content.Quicklink = contentData.Quicklink;
             content.EndDate = contentData.ExpireDate;
-            content.EndDateAction = contentData.EndDateActionType;
+            content.EndDateAction = (EndDateAction)contentData.EndDateActionType;
             content.ContentType = contentData.Type;
             content.ContentSubType = Convert.ToInt32(contentData.SubType);
             content.IdFilter = Convert.ToDecimal(contentData.Id);

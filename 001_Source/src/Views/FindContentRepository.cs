@@ -27,7 +27,7 @@ namespace Jallavik.Cms.Find
         public IEnumerable<Models.Content> GetByCategory(TaxonomyId identifier)
         {
             var contentType = client.Search<Models.Content>()
-                .Filter(x => x.Categories.MatchItem(c => c.IdFilter.Match(identifier.Id)));
+                .Filter(x => x.Categories.MatchItem(c => c.Id.Match(identifier.Id.ToString())));
 
             SearchResults<Models.Content> result;
             var page = 0;

@@ -1,6 +1,6 @@
 namespace Jallavik.Cms.Find.Models
 {
-    public class ContentUpdateStatus
+    public partial class ContentUpdateStatus
     {
         public long ContentId { get; set; }
         public int LanguageId { get; set; }

@@ -1,11 +1,12 @@
 namespace Jallavik.Cms.Find.Models
 {
-    public class CrawlStatusModel
+    public partial class CrawlStatusModel
     {
         public enum CrawlStatus
         {
             Pending,
-            Done
+            Done,
+            Crawling
         }
 
         public string Status { get; set; }

@@ -1,7 +1,6 @@
 namespace Jallavik.Cms.Find.Provider
 {
     using Jallavik.Cms.Common;
-    using Jallavik.Cms.Framework.Settings.Search;
     using Jallavik.Cms.Instrumentation;
     using Jallavik.Cms.Search;
     using Jallavik.Cms.Search.Expressions;

@@ -1,5 +1,4 @@
 using Jallavik.Cms.Find.Mapping;
-using Jallavik.MinimumHashGenerator;
 using EPiServer.Find;
 using System.Xml.Serialization;
 using Jallavik.Cms.Find.Resources;

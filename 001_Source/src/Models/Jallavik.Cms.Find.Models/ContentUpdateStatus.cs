@@ -2,8 +2,12 @@ using Jallavik.Cms.Find.Messages;
 
 namespace Jallavik.Cms.Find.Models
 {
-    public class ContentUpdateStatus
+    public partial class ContentUpdateStatus
     {
+        public ContentUpdateStatus()
+        {
+        }
+
         public ContentUpdateStatus(ContentId id)
         {
             this.Id = id;

@@ -2,11 +2,11 @@ using System;
 using Jallavik.Cms.Find.Exceptions;
 using Jallavik.Cms.Find.Mapping;
 using Jallavik.Cms.Find.Messages;
-using Jallavik.Cms.Find.Models;
 using Jallavik.Messaging;
 
 namespace Jallavik.Cms.Find.Processors
 {
+    using Jallavik.Cms.Find.Models;
     /// <summary>
     /// Abstract base class for any indexing content processor.
     /// </summary>

@@ -1,7 +1,6 @@
 using EPiServer.Find;
 using EPiServer.Find.Api.Querying;
 using Jallavik.Cms.Find.Mapping;
-using Jallavik.Cms.Find.Models;
 using Jallavik.Cms.Search;
 using Jallavik.Cms.Search.Expressions;
 using System;
@@ -13,6 +12,7 @@ using Expression = System.Linq.Expressions.Expression;
 
 namespace Jallavik.Cms.Find.Provider
 {
+    using Jallavik.Cms.Find.Models;
     public class EpiFindExpressionVisitor : Jallavik.Cms.Search.ExpressionVisitor
     {
         private Stack<Expression> Stack { get; set; }

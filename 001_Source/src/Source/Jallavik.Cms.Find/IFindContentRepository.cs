@@ -1,9 +1,9 @@
 using Jallavik.Cms.Find.Messages;
-using Jallavik.Cms.Find.Models;
 using System.Collections.Generic;
 
 namespace Jallavik.Cms.Find
 {
+    using Jallavik.Cms.Find.Models;
     public interface IFindContentRepository
     {
         IEnumerable<Content> GetByCategory(TaxonomyId identifier);

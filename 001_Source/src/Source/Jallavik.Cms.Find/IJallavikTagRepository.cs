@@ -1,6 +1,6 @@
 namespace Jallavik.Cms.Find
 {
-    using Jallavik.Cms.Common.EkEnumeration;
+    using static Jallavik.Cms.Common.EkEnumeration;
     using Jallavik.Cms.Find.Messages;
     using System.Collections.Generic;
 

@@ -1,8 +1,5 @@
 using Jallavik.Cms.Find.Messages;
 using Jallavik.Messaging;
-using Jallavik.Messaging.Argument;
-using Jallavik.Messaging.Direct;
-using Jallavik.Messaging.Durable;
 
 namespace Jallavik.Cms.Find
 {

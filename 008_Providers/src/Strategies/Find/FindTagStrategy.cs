@@ -1,4 +1,3 @@
-using Jallavik.Cms.Contracts;
 using Jallavik.Cms.Find.Messages;
 using Jallavik.Cms.Find.Models;
 using Jallavik.Cms.Find.Services;

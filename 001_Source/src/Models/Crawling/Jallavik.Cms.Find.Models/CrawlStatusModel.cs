@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 namespace Jallavik.Cms.Find.Models
 {
-    public class CrawlStatusModel
+    public partial class CrawlStatusModel
     {
         public CrawlStatusModel()
         {
@@ -14,7 +14,5 @@ namespace Jallavik.Cms.Find.Models
         public int TotalContentsDone { get; set; }
 
         public double PercentComplete { get; set; }
-
-        public string Status { get; set; }
     }
 }

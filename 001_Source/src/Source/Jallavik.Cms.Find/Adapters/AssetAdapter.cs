@@ -3,7 +3,7 @@ using EPiServer.Find;
 
 using Jallavik.Cms;
 using Jallavik.Cms.Common;
-using Jallavik.Cms.Common.EkEnumeration;
+using static Jallavik.Cms.Common.EkEnumeration;
 using Jallavik.Cms.Find.Models;
 
 namespace Jallavik.Cms.Find.Adapters

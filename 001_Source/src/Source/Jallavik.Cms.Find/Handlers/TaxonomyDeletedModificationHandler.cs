@@ -1,12 +1,12 @@
 using Jallavik.Cms.Find.Logging;
 using Jallavik.Cms.Find.Messages;
-using Jallavik.Cms.Find.Models;
 using Jallavik.Cms.Find.Triggers;
 using Jallavik.Messaging;
 using System.Linq;
 
 namespace Jallavik.Cms.Find.Handlers
 {
+    using Jallavik.Cms.Find.Models;
     public class TaxonomyDeletedModificationHandler : IMessageHandler<TaxonomyDeletedMessage>
     {
         private readonly ContentChangeTrigger contentChangeTrigger;

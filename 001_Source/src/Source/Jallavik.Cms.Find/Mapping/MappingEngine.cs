@@ -1,6 +1,5 @@
 using Jallavik.Cms.Find.Resources;
 using EPiServer.Find;
-using EPiServer.Find.Helpers.Reflection;
 using Newtonsoft.Json;
 using System.Collections.Concurrent;
 

@@ -3,7 +3,6 @@ namespace Jallavik.Cms.Find.Provider
     using EPiServer.Find;
     using EPiServer.Find.Api.Querying.Queries;
     using EPiServer.Find.Framework;
-    using EPiServer.Find.Helpers;
     using EPiServer.Find.Statistics;
     using EPiServer.Find.Statistics.Api;
     using Jallavik.Cms.Find.Mapping;

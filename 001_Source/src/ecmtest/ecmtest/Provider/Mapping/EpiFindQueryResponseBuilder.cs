@@ -5,7 +5,6 @@ using System.Reflection;
 using Jallavik.Cms.Search;
 using Jallavik.Cms.Search.Expressions;
 using Jallavik.Cms.Find.Models;
-using Jallavik.Cms.Search.Facets;
 using Jallavik.Cms.Find.Mapping;
 using EPiServer.Find;
 

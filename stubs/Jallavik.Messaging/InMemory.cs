@@ -1,0 +1,146 @@
+// Stand-in for the Jallavik messaging library (Jallavik.Messaging.InMemory): named queues per AppDomain, emitter, background receiver.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+
+namespace Jallavik.Messaging.InMemory
+{
+    public class InMemoryQueueStore
+    {
+        private const string Key = "Jallavik.Messaging.InMemory.Queues";
+        private static readonly object Gate = new object();
+        private readonly AppDomain domain;
+
+        public InMemoryQueueStore(AppDomain domain)
+        {
+            this.domain = domain;
+        }
+
+        public BlockingCollection<object> Get(string name)
+        {
+            lock (Gate)
+            {
+                var queues = domain.GetData(Key) as ConcurrentDictionary<string, BlockingCollection<object>>;
+                if (queues == null)
+                {
+                    domain.SetData(Key, queues = new ConcurrentDictionary<string, BlockingCollection<object>>());
+                }
+                return queues.GetOrAdd(name, n => new BlockingCollection<object>());
+            }
+        }
+    }
+
+    public class InMemoryMessageEmitter : IMessageEmitter
+    {
+        private readonly BlockingCollection<object> queue;
+
+        public InMemoryMessageEmitter(BlockingCollection<object> queue)
+        {
+            this.queue = queue;
+        }
+
+        public void Emit(object message)
+        {
+            queue.Add(message);
+        }
+    }
+
+    public class InMemoryMessageReceiver : IMessageReceiver
+    {
+        private static readonly HashSet<BlockingCollection<object>> Consumed = new HashSet<BlockingCollection<object>>();
+        private readonly IMessageDispatcher dispatcher;
+        private readonly BlockingCollection<object> queue;
+        private readonly object gate = new object();
+        private volatile bool running;
+        private bool handling;
+        private Thread thread;
+
+        public InMemoryMessageReceiver(IMessageDispatcher dispatcher, BlockingCollection<object> queue)
+        {
+            this.dispatcher = dispatcher;
+            this.queue = queue;
+        }
+
+        public event Action<object, Exception> Failed;
+
+        public List<Exception> Errors { get; } = new List<Exception>();
+
+        public bool IsIdle
+        {
+            get
+            {
+                lock (gate)
+                {
+                    return queue.Count == 0 && !handling;
+                }
+            }
+        }
+
+        public void Start()
+        {
+            lock (Consumed)
+            {
+                if (running || !Consumed.Add(queue))
+                {
+                    return;
+                }
+                running = true;
+            }
+            thread = new Thread(Run) { IsBackground = true, Name = "InMemoryMessageReceiver" };
+            thread.Start();
+        }
+
+        public void Stop()
+        {
+            if (!running)
+            {
+                return;
+            }
+            running = false;
+            thread.Join();
+            lock (Consumed)
+            {
+                Consumed.Remove(queue);
+            }
+        }
+
+        private void Run()
+        {
+            while (running)
+            {
+                object message;
+                lock (gate)
+                {
+                    handling = queue.TryTake(out message, 50);
+                }
+                if (message == null)
+                {
+                    continue;
+                }
+                try
+                {
+                    dispatcher.Dispatch(message);
+                }
+                catch (Exception e)
+                {
+                    Trace.TraceError("Handling {0} failed: {1}", message.GetType().Name, e);
+                    Console.Error.WriteLine("Handling " + message.GetType().Name + " failed: " + e);
+                    lock (Errors)
+                    {
+                        Errors.Add(e);
+                    }
+                    Failed?.Invoke(message, e);
+                }
+                finally
+                {
+                    lock (gate)
+                    {
+                        handling = false;
+                    }
+                }
+            }
+        }
+    }
+}
