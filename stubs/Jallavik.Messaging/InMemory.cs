@@ -49,7 +49,8 @@ namespace Jallavik.Messaging.InMemory
 
     public class InMemoryMessageReceiver : IMessageReceiver
     {
-        private static readonly HashSet<BlockingCollection<object>> Consumed = new HashSet<BlockingCollection<object>>();
+        // One consumer per queue: a receiver started later (a new start of the application) takes the queue over.
+        private static readonly Dictionary<BlockingCollection<object>, InMemoryMessageReceiver> Consumers = new Dictionary<BlockingCollection<object>, InMemoryMessageReceiver>();
         private readonly IMessageDispatcher dispatcher;
         private readonly BlockingCollection<object> queue;
         private readonly object gate = new object();
@@ -80,12 +81,17 @@ namespace Jallavik.Messaging.InMemory
 
         public void Start()
         {
-            lock (Consumed)
+            if (running)
             {
-                if (running || !Consumed.Add(queue))
+                return;
+            }
+            lock (Consumers)
+            {
+                if (Consumers.TryGetValue(queue, out var previous))
                 {
-                    return;
+                    previous.Stop();
                 }
+                Consumers[queue] = this;
                 running = true;
             }
             thread = new Thread(Run) { IsBackground = true, Name = "InMemoryMessageReceiver" };
@@ -100,9 +106,12 @@ namespace Jallavik.Messaging.InMemory
             }
             running = false;
             thread.Join();
-            lock (Consumed)
+            lock (Consumers)
             {
-                Consumed.Remove(queue);
+                if (Consumers.TryGetValue(queue, out var current) && current == this)
+                {
+                    Consumers.Remove(queue);
+                }
             }
         }
 
