@@ -46,6 +46,13 @@ namespace Jallavik.Cms.Find.Tests.Jobs
             }
         }
 
+        public static void WaitForQueues()
+        {
+            var queues = new Jallavik.Messaging.InMemory.InMemoryQueueStore(AppDomain.CurrentDomain);
+            WaitFor(() => queues.Get("modification").Count == 0 && queues.Get("indexing").Count == 0, "empty queues");
+            Thread.Sleep(200);
+        }
+
         public Models.Content WaitForDocument(string id)
         {
             Models.Content document = null;

@@ -1,7 +1,19 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Jallavik.Cms.Extensibility;
+using Jallavik.Cms.Find.Application;
+using Jallavik.Cms.Find.Indexing;
+using Jallavik.Cms.Find.Logging;
+using Jallavik.Cms.Find.Messages;
+using Jallavik.Cms.Find.Messaging;
+using Jallavik.Cms.Find.Models;
 using Jallavik.Cms.Find.Strategies;
+using Jallavik.Cms.Framework.Content;
+using Jallavik.Cms.Organization;
+using Jallavik.Cms.Community;
+using Jallavik.Cms.Content;
+using Jallavik.Messaging;
 using Xunit;
 
 namespace Jallavik.Cms.Find.Tests.Jobs
@@ -90,6 +102,98 @@ namespace Jallavik.Cms.Find.Tests.Jobs
 
             find.WaitForNoDocument("340_1033");
             find.WaitForNoDocument("341_1033");
+        }
+
+        [Fact]
+        public void RemoveAllDeletesOnlyDocumentsIndexedBeforeItsTime()
+        {
+            var strategy = new FindContentStrategy();
+            strategy.OnAfterPublishContent(FindFixture.AddContent(350), Language(1033));
+            find.WaitForDocument("350_1033");
+            Thread.Sleep(20);
+            var removeAll = new RemoveAllMessage();
+            Thread.Sleep(20);
+            strategy.OnAfterPublishContent(FindFixture.AddContent(351), Language(1033));
+            find.WaitForDocument("351_1033");
+
+            new IndexingMessageEmitterFactory().Create().Emit(removeAll);
+
+            find.WaitForNoDocument("350_1033");
+            FindFixture.WaitForQueues();
+            Assert.NotNull(find.Documents.Get<Models.Content>("351_1033"));
+        }
+
+        public class CustomDocument
+        {
+            public string Headline { get; set; }
+        }
+
+        [Fact]
+        public void TypeMappedContentIsIndexedTwiceAndDeleteTakesTheMappedDocumentWithIt()
+        {
+            var appBuilder = new MessagingApplicationBuilder();
+            var director = new JallavikIndexingApplicationDirector
+            {
+                FindClient = find.Client,
+                ContentManagerFactory = () => new ContentManager(),
+                FolderManagerFactory = () => new FolderManager(),
+                TagFactory = () => new TagManager(),
+                TaxonomyManagerFactory = () => new TaxonomyManager(),
+                UserGroupManagerFactory = () => new Jallavik.Cms.User.UserGroupManager(),
+                LibraryFactory = () => new LibraryManager()
+            };
+            director.Types.Register(c => new CustomDocument { Headline = c.Title.ToUpper() }).For(c => c.Id == 360);
+            director.Configure(appBuilder);
+            appBuilder.Start();
+            try
+            {
+                var strategy = new FindContentStrategy();
+                strategy.OnAfterPublishContent(FindFixture.AddContent(360, title: "Mapped"), Language(1033));
+
+                FindFixture.WaitFor(() => find.Documents.Get<CustomDocument>("custom_360_1033")?.Headline == "MAPPED", "the mapped document");
+                Assert.Equal("custom_360_1033", find.WaitForDocument("360_1033").Reference.Id);
+
+                strategy.OnBeforeDeleteContent(360, Language(1033));
+                strategy.OnAfterDeleteContent(360, Language(1033));
+                find.WaitForNoDocument("360_1033");
+                find.WaitForNoDocument("custom_360_1033");
+            }
+            finally
+            {
+                JallavikFindBootstrapper.Start();
+            }
+        }
+
+        private class FailingHandler : IMessageHandler<RemoveMessage>
+        {
+            public void Handle(RemoveMessage message)
+            {
+                throw new InvalidOperationException("handler failed on " + message.Document.Id);
+            }
+        }
+
+        [Fact]
+        public void AFailingHandlerIsLoggedAndTheQueueGoesOn()
+        {
+            var registry = new MessageHandlerRegistry();
+            var indexing = new Jallavik.Messaging.InMemory.InMemoryQueueStore(AppDomain.CurrentDomain).Get("indexing");
+            registry.Register<RemoveMessage>(new FailingHandler());
+            registry.Register<IndexMessage>(new DefaultIndexingHandler(new NullLogger(), find.Documents, new IndexingMessageEmitterFactory().Create()));
+            var receiver = new Jallavik.Messaging.InMemory.InMemoryMessageReceiver(new Jallavik.Messaging.FanOutMessageDispatcher(registry), indexing);
+            receiver.Start();
+            try
+            {
+                var factory = new IndexMessageFactory();
+                indexing.Add(factory.RemoveMessage(new DocumentReference { Id = "370_1033" }));
+                indexing.Add(factory.IndexMessage(new Models.Content { Id = "371", Title = "after the failure" }, ContentId.Create("371", 1033)));
+
+                Assert.Equal("after the failure", find.WaitForDocument("371_1033").Title);
+                Assert.Contains(receiver.Errors, e => e.Message == "handler failed on 370_1033");
+            }
+            finally
+            {
+                JallavikFindBootstrapper.Start();
+            }
         }
     }
 }
