@@ -181,8 +181,7 @@ namespace Jallavik.Cms.Find.Provider
 
             if (sortExpression.Member.Name == "IsPrivate")
             {
-                GetPrivateExpression(valueExpression, matchMethodCall);
-                this.Stack.Push(matchMethodCall);
+                this.Stack.Push(GetPrivateExpression(valueExpression, matchMethodCall));
             }
             else
             {
@@ -222,8 +221,7 @@ namespace Jallavik.Cms.Find.Provider
             var notMethodCall = Expression.Call(null, notMethodInfo, matchMethodCall);
             if (sortExpression.Member.Name == "IsPrivate")
             {
-                GetPrivateExpression(valueExpression, matchMethodCall);
-                this.Stack.Push(matchMethodCall);
+                this.Stack.Push(Expression.Call(null, notMethodInfo, GetPrivateExpression(valueExpression, matchMethodCall)));
             }
             else
             {
@@ -450,9 +448,9 @@ namespace Jallavik.Cms.Find.Provider
             this.Stack.Push(orMethodCall);
         }
 
-        public override void Visit(IsNullExpression expression)
+        public override void Visit(IsNotNullExpression expression)
         {
-            expression.Accept(this);
+            expression.Property.Accept(this);
             var expression1 = this.Stack.Pop();
             if (expression1 == null)
             {
@@ -472,9 +470,9 @@ namespace Jallavik.Cms.Find.Provider
             this.Stack.Push(methodCall);
         }
 
-        public override void Visit(IsNotNullExpression expression)
+        public override void Visit(IsNullExpression expression)
         {
-            expression.Accept(this);
+            expression.Property.Accept(this);
             var expression1 = this.Stack.Pop();
             if (expression1 == null)
             {
