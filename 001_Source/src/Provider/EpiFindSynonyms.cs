@@ -269,7 +269,7 @@ namespace Jallavik.Cms.Find.Provider
                         trans.Commit();
 
                     }
-                    catch (Exception e)
+                    catch (Exception e) when (!(e is SynonymSetNotSavedException))
                     {
                         trans.Rollback();
                         throw new SynonymSetNotSavedException(e);
@@ -546,7 +546,7 @@ namespace Jallavik.Cms.Find.Provider
             var client = Client.CreateFromConfig();
 
             // get a list of all synonyms
-            var synonyms = client.Optimizations().Synonyms().List(10, 0, null).Hits;
+            var synonyms = client.Optimizations().Synonyms().List(int.MaxValue, 0, null).Hits;
             foreach (Synonym synonym in synonyms)
             {
                 // delete each synonym
