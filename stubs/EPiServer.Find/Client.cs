@@ -43,6 +43,8 @@ namespace EPiServer.Find
         }
     }
 
+    // Sent to the service as the file's bytes in base64, read when the document is serialized.
+    [JsonConverter(typeof(AttachmentConverter))]
     public class Attachment
     {
         private readonly Func<Stream> getStream;
@@ -50,6 +52,27 @@ namespace EPiServer.Find
         public Attachment(Func<Stream> getStream)
         {
             this.getStream = getStream;
+        }
+
+        private class AttachmentConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType) => objectType == typeof(Attachment);
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                using (var stream = ((Attachment)value).getStream())
+                using (var bytes = new MemoryStream())
+                {
+                    stream.CopyTo(bytes);
+                    writer.WriteValue(Convert.ToBase64String(bytes.ToArray()));
+                }
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                var bytes = reader.Value == null ? null : Convert.FromBase64String((string)reader.Value);
+                return bytes == null ? null : new Attachment(() => new MemoryStream(bytes));
+            }
         }
     }
 

@@ -26,9 +26,8 @@ namespace Jallavik.Cms.Content
                 LibraryProperty.Id => l.Id,
                 LibraryProperty.ParentId => l.ParentId,
                 LibraryProperty.LanguageId => l.LanguageId,
-                // The library's entry type is a CMSContentType; its kind (Images, Files) is what callers filter by name.
-                LibraryProperty.LibraryType => l.ContentType,
-                LibraryProperty.FileName => l.LibraryType.ToString(),
+                LibraryProperty.LibraryType => l.LibraryType,
+                LibraryProperty.FileName => l.FileName,
                 _ => CmsQuery.Option
             });
 
@@ -142,18 +141,14 @@ namespace Jallavik.Cms.Community
         public List<TagData> GetObjectTags(long objectId, CMSObjectTypes objectType, int languageId)
         {
             var ids = CmsStore.TagAssignments.ToArray()
-                .Where(a => a.ObjectId == objectId && Same(a.ObjectType, objectType) && a.LanguageId == languageId).Select(a => a.TagId).ToList();
+                .Where(a => a.ObjectId == objectId && a.ObjectType == objectType && a.LanguageId == languageId).Select(a => a.TagId).ToList();
             return CmsStore.Tags.ToArray().Where(t => ids.Contains(t.Id)).ToList();
         }
 
         public List<long> GetRelatedObjectsByTag(long tagId, CMSObjectTypes objectType) =>
-            CmsStore.TagAssignments.ToArray().Where(a => a.TagId == tagId && Same(a.ObjectType, objectType)).Select(a => a.ObjectId).Distinct().ToList();
+            CmsStore.TagAssignments.ToArray().Where(a => a.TagId == tagId && a.ObjectType == objectType).Select(a => a.ObjectId).Distinct().ToList();
 
         public TagData GetTag(long tagId) => CmsStore.Tags.ToArray().FirstOrDefault(t => t.Id == tagId);
-
-        // Library and LibraryItem both name a library item (the callers use either).
-        private static bool Same(CMSObjectTypes a, CMSObjectTypes b) =>
-            (a == CMSObjectTypes.LibraryItem ? CMSObjectTypes.Library : a) == (b == CMSObjectTypes.LibraryItem ? CMSObjectTypes.Library : b);
     }
 }
 

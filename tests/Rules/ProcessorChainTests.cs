@@ -25,7 +25,7 @@ namespace Jallavik.Cms.Find.Tests.Rules
             var folders = new RootFolderRepository();
             var taxonomies = new NoTaxonomyRepository();
             var tags = new NoTagRepository();
-            var assetAdapter = new AssetAdapter(null, new ContentAdapter(folders, taxonomies, tags));
+            var assetAdapter = new AssetAdapter(path => null, new ContentAdapter(folders, taxonomies, tags));
             var delayed = new DelayedContentChangeTrigger(modification, new ContentMessageFactory(), 0);
 
             return new ContentProcessorChainBuilder(new NullLogger())

@@ -112,9 +112,8 @@ namespace Jallavik.Cms.Find
             {
                 PagingInfo = new PagingInfo(RecordsPerPage, 1)
             };
-            criteria.AddFilter(LibraryProperty.LibraryType, CriteriaFilterOperator.EqualTo, EkEnumeration.CMSContentType.LibraryItem);
+            criteria.AddFilter(LibraryProperty.LibraryType, CriteriaFilterOperator.EqualTo, LibraryType.Images);
             criteria.AddFilter(LibraryProperty.LanguageInvariant, CriteriaFilterOperator.EqualTo, '1');
-            criteria.AddFilter(LibraryProperty.FileName, CriteriaFilterOperator.EqualTo, LibraryType.Images.ToString());
             criteria.AddFilter(LibraryProperty.LanguageId, CriteriaFilterOperator.GreaterThan, 0);
             criteria.AddFilter(LibraryProperty.Id, CriteriaFilterOperator.In, libraryIds);
 
@@ -136,9 +135,8 @@ namespace Jallavik.Cms.Find
                 PagingInfo = new PagingInfo(RecordsPerPage, 1)
             };
             criteria.AddFilter(LibraryProperty.ParentId, CriteriaFilterOperator.EqualTo, id.Id);
-            criteria.AddFilter(LibraryProperty.LibraryType, CriteriaFilterOperator.EqualTo, EkEnumeration.CMSContentType.LibraryItem);
+            criteria.AddFilter(LibraryProperty.LibraryType, CriteriaFilterOperator.EqualTo, LibraryType.Images);
             criteria.AddFilter(LibraryProperty.LanguageInvariant, CriteriaFilterOperator.EqualTo, '1');
-            criteria.AddFilter(LibraryProperty.FileName, CriteriaFilterOperator.EqualTo, LibraryType.Images.ToString());
             criteria.AddFilter(LibraryProperty.LanguageId, CriteriaFilterOperator.GreaterThan, 0);
 
             do

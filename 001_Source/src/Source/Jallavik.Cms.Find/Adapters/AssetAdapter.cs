@@ -29,6 +29,7 @@ namespace Jallavik.Cms.Find.Adapters
             Asset adaption = contentAdapter.Adapt<Asset>(content, asset);
 
             AssetPath path = AssetPath.Create(adaption.Folder.IdPath, content.AssetData.Id, content.AssetData.FileExtension);
+            adaption.Attachment = attachmentProvider(path);
 
             Jallavik.Cms.Find.Mapping.FieldMappingUtility.AddEndCharacterToStringProperty(adaption);
             return adaption;

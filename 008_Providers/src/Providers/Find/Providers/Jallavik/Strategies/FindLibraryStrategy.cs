@@ -61,7 +61,7 @@ namespace Jallavik.Cms.Find.Strategies
 
 		public override void OnAfterDelete(long id, CmsEventArgs eventArgs)
 		{
-			foreach (LibraryContentData content in DeletedContents.Where(x => x.Id == id))
+			foreach (LibraryContentData content in DeletedContents.Where(x => x.LibraryId == id.ToString()))
 			{
 				Log.WriteStartMethod();
 
@@ -69,7 +69,7 @@ namespace Jallavik.Cms.Find.Strategies
 
 				Log.WriteEndMethod();
 			}
-			DeletedContents.RemoveAll(x => x.Id == id);
+			DeletedContents.RemoveAll(x => x.LibraryId == id.ToString());
 		}
 	}
 }
