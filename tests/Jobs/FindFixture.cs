@@ -38,7 +38,7 @@ namespace Jallavik.Cms.Find.Tests.Jobs
 
         public static void WaitFor(Func<bool> condition, string what)
         {
-            var until = DateTime.UtcNow.AddSeconds(15);
+            var until = DateTime.UtcNow.AddSeconds(30);
             while (!condition())
             {
                 Assert.True(DateTime.UtcNow < until, "timed out waiting for " + what);

@@ -69,6 +69,7 @@ namespace Jallavik.Cms.Find.Handlers
                     if (content.IsSearchable.HasValue && content.IsSearchable.Value)
                     {
                         contentProcessor.Process(content);
+                        contentUpdateRepository.IndexComplete(message.Content);
                     }
                     else
                     {
