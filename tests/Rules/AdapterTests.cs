@@ -5,7 +5,7 @@ namespace Jallavik.Cms.Find.Tests.Rules
     using System.Linq;
     using Xunit;
 
-    [Collection("CmsStore")]
+    [Collection("Find")]
     public class AdapterTests : IDisposable
     {
         public void Dispose()

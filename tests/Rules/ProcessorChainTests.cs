@@ -13,7 +13,7 @@ namespace Jallavik.Cms.Find.Tests.Rules
     using Jallavik.Cms.Find.Triggers;
     using Xunit;
 
-    [Collection("CmsStore")]
+    [Collection("Find")]
     public class ProcessorChainTests
     {
         private readonly RecordingEmitter indexing = new RecordingEmitter();
