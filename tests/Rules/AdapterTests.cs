@@ -1,4 +1,5 @@
-// The folder adapter's ancestors and the taxonomy adapter's path split, on data kept in the CMS stand-in's store.
+// The folder adapter's ancestors and the taxonomy adapter's path split, on data kept in the CMS stand-in's store (in the
+// "Find" collection, so that no other test resets the store meanwhile).
 namespace Jallavik.Cms.Find.Tests.Rules
 {
     using System;

@@ -2,6 +2,7 @@
 namespace Jallavik.Cms.Find.Tests.Rules
 {
     using System;
+    using System.Collections.Generic;
     using System.Linq;
     using Jallavik.Cms.Commerce;
     using Jallavik.Cms.Common;
@@ -19,13 +20,14 @@ namespace Jallavik.Cms.Find.Tests.Rules
         private readonly RecordingEmitter indexing = new RecordingEmitter();
         private readonly RecordingEmitter modification = new RecordingEmitter();
         private readonly TypeMapperBuilder types = new TypeMapperBuilder();
+        private readonly Dictionary<string, global::EPiServer.Find.Attachment> attachments = new Dictionary<string, global::EPiServer.Find.Attachment>();
 
         private IContentProcessor Chain()
         {
             var folders = new RootFolderRepository();
             var taxonomies = new NoTaxonomyRepository();
             var tags = new NoTagRepository();
-            var assetAdapter = new AssetAdapter(path => null, new ContentAdapter(folders, taxonomies, tags));
+            var assetAdapter = new AssetAdapter(path => attachments[path.ToString()] = new global::EPiServer.Find.Attachment(() => null), new ContentAdapter(folders, taxonomies, tags));
             var delayed = new DelayedContentChangeTrigger(modification, new ContentMessageFactory(), 0);
 
             return new ContentProcessorChainBuilder(new NullLogger())
@@ -115,11 +117,14 @@ namespace Jallavik.Cms.Find.Tests.Rules
         }
 
         [Fact]
-        public void ContentWithAssetIsIndexedAsAsset()
+        public void ContentWithAssetIsIndexedAsAssetWithItsFile()
         {
             Chain().Process(Data(d => d.AssetData = new AssetData { Id = "a1b2", FileExtension = "pdf" }));
 
-            Assert.IsType<Asset>(SingleIndexMessage().Document);
+            var asset = Assert.IsType<Asset>(SingleIndexMessage().Document);
+            var file = Assert.Single(attachments);
+            Assert.EndsWith("a1b2.pdf", file.Key);
+            Assert.Same(file.Value, asset.Attachment);
         }
 
         [Fact]
