@@ -1,7 +1,5 @@
 // Stand-in for the Jallavik CMS (host program): the in-memory store behind every manager.
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using Jallavik.Cms.Commerce;
 
 namespace Jallavik.Cms
@@ -22,28 +20,10 @@ namespace Jallavik.Cms
         public static readonly List<LanguageData> Languages = new List<LanguageData>();
         public static readonly List<EntryData> CatalogEntries = new List<EntryData>();
         public static readonly List<MetaTypeBaseData> MetadataTypes = new List<MetaTypeBaseData>();
-        public static readonly List<string> LogEntries = new List<string>();
-
-        // Strategy types the CMS calls; each is made on its first event (so after the host's start-up) and kept.
-        public static readonly List<Type> Strategies = new List<Type>();
-        private static readonly Dictionary<Type, object> strategyInstances = new Dictionary<Type, object>();
 
         static CmsStore()
         {
             Reset();
-        }
-
-        public static void Raise<T>(Action<T> call) where T : class
-        {
-            foreach (var type in Strategies.Where(typeof(T).IsAssignableFrom).ToList())
-            {
-                if (!strategyInstances.TryGetValue(type, out var strategy))
-                {
-                    strategyInstances[type] = strategy = Activator.CreateInstance(type);
-                }
-
-                call((T)strategy);
-            }
         }
 
         public static void Reset()
@@ -51,17 +31,11 @@ namespace Jallavik.Cms
             ContentLanguage = 1033;
             UserId = 1;
             foreach (var list in new System.Collections.IList[] { Contents, Folders, Taxonomies, TaxonomyAssignments, Tags, TagAssignments,
-                LibraryItems, Users, Groups, Languages, CatalogEntries, MetadataTypes, Strategies })
+                LibraryItems, Users, Groups, Languages, CatalogEntries, MetadataTypes })
             {
                 list.Clear();
             }
 
-            lock (LogEntries)
-            {
-                LogEntries.Clear();
-            }
-
-            strategyInstances.Clear();
             Folders.Add(new FolderData { Id = 0, Name = "Root" });
             Languages.Add(new LanguageData { Id = 1033, BrowserCode = "en-US", Name = "English" });
             Groups.Add(new UserGroupData { Id = 1, Name = "Administrators" });

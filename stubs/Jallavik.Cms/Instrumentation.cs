@@ -1,4 +1,4 @@
-// Stand-in for the Jallavik CMS (host program): the log writer, into CmsStore.LogEntries and Console.Error.
+// Stand-in for the Jallavik CMS (host program): the log writer, to Console.Error.
 using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -35,13 +35,7 @@ namespace Jallavik.Cms.Instrumentation
 
         internal static void Write(string level, string message)
         {
-            var line = $"{DateTime.Now:HH:mm:ss.fff} [{level}] {message}";
-            lock (CmsStore.LogEntries)
-            {
-                CmsStore.LogEntries.Add(line);
-            }
-
-            Console.Error.WriteLine(line);
+            Console.Error.WriteLine($"{DateTime.Now:HH:mm:ss.fff} [{level}] {message}");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

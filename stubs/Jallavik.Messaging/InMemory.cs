@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Threading;
 
 namespace Jallavik.Messaging.InMemory
@@ -53,9 +52,7 @@ namespace Jallavik.Messaging.InMemory
         private static readonly Dictionary<BlockingCollection<object>, InMemoryMessageReceiver> Consumers = new Dictionary<BlockingCollection<object>, InMemoryMessageReceiver>();
         private readonly IMessageDispatcher dispatcher;
         private readonly BlockingCollection<object> queue;
-        private readonly object gate = new object();
         private volatile bool running;
-        private bool handling;
         private Thread thread;
 
         public InMemoryMessageReceiver(IMessageDispatcher dispatcher, BlockingCollection<object> queue)
@@ -64,20 +61,7 @@ namespace Jallavik.Messaging.InMemory
             this.queue = queue;
         }
 
-        public event Action<object, Exception> Failed;
-
         public List<Exception> Errors { get; } = new List<Exception>();
-
-        public bool IsIdle
-        {
-            get
-            {
-                lock (gate)
-                {
-                    return queue.Count == 0 && !handling;
-                }
-            }
-        }
 
         public void Start()
         {
@@ -119,12 +103,7 @@ namespace Jallavik.Messaging.InMemory
         {
             while (running)
             {
-                object message;
-                lock (gate)
-                {
-                    handling = queue.TryTake(out message, 50);
-                }
-                if (message == null)
+                if (!queue.TryTake(out var message, 50))
                 {
                     continue;
                 }
@@ -134,19 +113,10 @@ namespace Jallavik.Messaging.InMemory
                 }
                 catch (Exception e)
                 {
-                    Trace.TraceError("Handling {0} failed: {1}", message.GetType().Name, e);
                     Console.Error.WriteLine("Handling " + message.GetType().Name + " failed: " + e);
                     lock (Errors)
                     {
                         Errors.Add(e);
-                    }
-                    Failed?.Invoke(message, e);
-                }
-                finally
-                {
-                    lock (gate)
-                    {
-                        handling = false;
                     }
                 }
             }

@@ -22,8 +22,6 @@ namespace Jallavik.Messaging
 
     public interface IMessageReceiver
     {
-        bool IsIdle { get; }
-
         void Start();
 
         void Stop();
@@ -81,28 +79,9 @@ namespace Jallavik.Messaging
             receivers.Add(receiver);
         }
 
-        public bool IsIdle => receivers.All(r => r.IsIdle);
-
         public void Start()
         {
             receivers.ForEach(r => r.Start());
         }
-
-        public void Stop()
-        {
-            receivers.ForEach(r => r.Stop());
-        }
     }
-}
-
-namespace Jallavik.Messaging.Argument
-{
-}
-
-namespace Jallavik.Messaging.Direct
-{
-}
-
-namespace Jallavik.Messaging.Durable
-{
 }
