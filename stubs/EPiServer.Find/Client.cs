@@ -78,7 +78,6 @@ namespace EPiServer.Find
 
     public class IndexValue
     {
-        public object Value { get; set; }
     }
 
     public class IndexCommand

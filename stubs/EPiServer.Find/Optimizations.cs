@@ -103,17 +103,15 @@ namespace EPiServer.Find.Optimizations.Synonyms
             var reply = client.Call("GET", "_synonyms?size=" + size + "&from=" + from);
             var hits = (reply["hits"] as JArray ?? new JArray()).OfType<JObject>()
                 .Where(h => language?.FieldSuffix == null || (string)h["language"] == language.FieldSuffix)
-                .Select(h => new Synonym((string)h["phrase"], (string)h["synonym"], (bool?)h["bidirectional"] ?? false) { Id = (string)h["id"], Language = (string)h["language"] })
+                .Select(h => new Synonym((string)h["phrase"], (string)h["synonym"], (bool?)h["bidirectional"] ?? false) { Id = (string)h["id"] })
                 .ToList();
-            return new SynonymListResult { Hits = hits, Total = (int?)reply["total"] ?? hits.Count };
+            return new SynonymListResult { Hits = hits };
         }
     }
 
     public class SynonymListResult
     {
         public IEnumerable<Synonym> Hits { get; set; }
-
-        public int Total { get; set; }
     }
 
     public static class SynonymsExtensions
@@ -140,8 +138,6 @@ namespace EPiServer.Find.Optimizations.Synonyms.Api
         public string To { get; }
 
         public bool Bidirectional { get; }
-
-        public string Language { get; internal set; }
     }
 
     public class AddSynonymResult

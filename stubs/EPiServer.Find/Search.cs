@@ -34,21 +34,17 @@ namespace EPiServer.Find
     {
         private static readonly Language[] Known =
         {
-            new Language("Danish", "da"), new Language("Dutch", "nl"), new Language("English", "en"), new Language("Finnish", "fi"),
-            new Language("French", "fr"), new Language("German", "de"), new Language("Italian", "it"), new Language("Japanese", "ja"),
-            new Language("Norwegian", "no"), new Language("Portuguese", "pt"), new Language("Spanish", "es"), new Language("Swedish", "sv"),
-            new Language("Chinese", "zh")
+            new Language("da"), new Language("nl"), new Language("en"), new Language("fi"), new Language("fr"), new Language("de"),
+            new Language("it"), new Language("ja"), new Language("no"), new Language("pt"), new Language("es"), new Language("sv"),
+            new Language("zh")
         };
 
-        private Language(string name, string fieldSuffix)
+        private Language(string fieldSuffix)
         {
-            Name = name;
             FieldSuffix = fieldSuffix;
         }
 
-        public static Language All { get; } = new Language("All", null);
-
-        public string Name { get; }
+        public static Language All { get; } = new Language(null);
 
         public string FieldSuffix { get; }
 
@@ -57,15 +53,12 @@ namespace EPiServer.Find
 
     public class SearchHit<T>
     {
-        internal SearchHit(T document, double score)
+        internal SearchHit(T document)
         {
             Document = document;
-            Score = score;
         }
 
         public T Document { get; }
-
-        public double Score { get; }
     }
 
     public class SearchResults<T> : IEnumerable<T>
@@ -153,7 +146,7 @@ namespace EPiServer.Find
             }
 
             var page = (ordered ?? matched.OrderByDescending(h => h.Score)).Skip(Skip).Take(Take)
-                .Select(h => new SearchHit<TResult>(projections.Count > 0 ? projections.First(p => h.Is(p.Item1)).Item2(h) : (TResult)h.Document, h.Score))
+                .Select(h => new SearchHit<TResult>(projections.Count > 0 ? projections.First(p => h.Is(p.Item1)).Item2(h) : (TResult)h.Document))
                 .ToList();
             if (Track && !string.IsNullOrWhiteSpace(Query))
             {

@@ -1,4 +1,4 @@
-// Stand-in for the hosted EPiServer Find service: in-memory HTTP/JSON server on loopback (protocol: /work/notes/protocol.md).
+// Stand-in for the hosted EPiServer Find service: in-memory HTTP/JSON server on loopback (routes: README.md).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -225,9 +225,7 @@ namespace FindService
                         index.Jobs.Remove(id);
                         return Ok();
                     case "GET _admin/connector_job/start/{id}":
-                    case "POST _admin/connector_job/start/{id}":
                     case "GET _admin/connector_job/stop/{id}":
-                    case "POST _admin/connector_job/stop/{id}":
                         JObject job = Job(index, id);
                         bool start = path[path.Length - 2] == "start";
                         job["state"] = start ? "running" : "stopped";

@@ -19,7 +19,6 @@ namespace Jallavik.Cms
         public static readonly List<UserGroupData> Groups = new List<UserGroupData>();
         public static readonly List<LanguageData> Languages = new List<LanguageData>();
         public static readonly List<EntryData> CatalogEntries = new List<EntryData>();
-        public static readonly List<MetaTypeBaseData> MetadataTypes = new List<MetaTypeBaseData>();
 
         static CmsStore()
         {
@@ -31,13 +30,13 @@ namespace Jallavik.Cms
             ContentLanguage = 1033;
             UserId = 1;
             foreach (var list in new System.Collections.IList[] { Contents, Folders, Taxonomies, TaxonomyAssignments, Tags, TagAssignments,
-                LibraryItems, Users, Groups, Languages, CatalogEntries, MetadataTypes })
+                LibraryItems, Users, Groups, Languages, CatalogEntries })
             {
                 list.Clear();
             }
 
             Folders.Add(new FolderData { Id = 0, Name = "Root" });
-            Languages.Add(new LanguageData { Id = 1033, BrowserCode = "en-US", Name = "English" });
+            Languages.Add(new LanguageData { Id = 1033, BrowserCode = "en-US" });
             Groups.Add(new UserGroupData { Id = 1, Name = "Administrators" });
             Users.Add(new UserData { Id = 1, UserName = "admin", GroupIds = { 1 } });
         }

@@ -27,8 +27,7 @@ namespace Jallavik.Cms.Common
 
         public enum GroupOrderBy
         {
-            Id,
-            Name
+            Id
         }
 
         public enum TaxonomyItemType
@@ -93,7 +92,6 @@ namespace Jallavik.Cms.Common
         ParentId,
         LanguageId,
         LibraryType,
-        FileName,
         LanguageInvariant
     }
 
@@ -106,8 +104,7 @@ namespace Jallavik.Cms.Common
 
     public enum LibraryType
     {
-        Images,
-        Files
+        Images
     }
 
     public abstract class CmsCriteria<TProperty>

@@ -69,7 +69,6 @@ namespace Jallavik.Cms
     {
         public int Id { get; set; }
         public string BrowserCode { get; set; }
-        public string Name { get; set; }
     }
 
     public class SiteAPI

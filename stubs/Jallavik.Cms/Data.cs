@@ -94,7 +94,6 @@ namespace Jallavik.Cms
     public class MetaTypeBaseData
     {
         public long Id { get; set; }
-        public string Name { get; set; }
     }
 
     public class TagData

@@ -27,7 +27,6 @@ namespace Jallavik.Cms.Content
                 LibraryProperty.ParentId => l.ParentId,
                 LibraryProperty.LanguageId => l.LanguageId,
                 LibraryProperty.LibraryType => l.LibraryType,
-                LibraryProperty.FileName => l.FileName,
                 _ => CmsQuery.Option
             });
 
@@ -168,7 +167,7 @@ namespace Jallavik.Cms.User
         {
             var groupIds = CmsStore.Users.ToArray().FirstOrDefault(u => u.Id == userId)?.GroupIds ?? new List<long>();
             var groups = CmsStore.Groups.ToArray().Where(g => groupIds.Contains(g.Id));
-            return (orderBy == EkEnumeration.GroupOrderBy.Name ? groups.OrderBy(g => g.Name) : groups.OrderBy(g => g.Id)).ToList();
+            return groups.OrderBy(g => g.Id).ToList();
         }
     }
 }

@@ -61,8 +61,6 @@ namespace Jallavik.Messaging.InMemory
             this.queue = queue;
         }
 
-        public List<Exception> Errors { get; } = new List<Exception>();
-
         public void Start()
         {
             if (running)
@@ -114,10 +112,6 @@ namespace Jallavik.Messaging.InMemory
                 catch (Exception e)
                 {
                     Console.Error.WriteLine("Handling " + message.GetType().Name + " failed: " + e);
-                    lock (Errors)
-                    {
-                        Errors.Add(e);
-                    }
                 }
             }
         }

@@ -23,8 +23,6 @@ namespace Jallavik.Messaging
     public interface IMessageReceiver
     {
         void Start();
-
-        void Stop();
     }
 
     public class MessageHandlerRegistry

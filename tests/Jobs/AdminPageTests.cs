@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Jallavik.Cms.Find.Tests.Jobs
 {
-    // The admin screens' view model and page methods, and the eSync notification (issue 8).
+    // The admin screens' view model and page methods, and the eSync notification.
     [Collection("Find")]
     public class AdminPageTests
     {

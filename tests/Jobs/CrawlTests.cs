@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Jallavik.Cms.Find.Tests.Jobs
 {
-    // Index all, incremental crawl, crawl status and the status checks (issue 6).
+    // Index all, incremental crawl, crawl status and the status checks.
     [Collection("Find")]
     public class CrawlTests
     {

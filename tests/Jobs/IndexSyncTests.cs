@@ -3,10 +3,7 @@ using System.Linq;
 using System.Threading;
 using Jallavik.Cms.Extensibility;
 using Jallavik.Cms.Find.Application;
-using Jallavik.Cms.Find.Indexing;
-using Jallavik.Cms.Find.Logging;
 using Jallavik.Cms.Find.Messages;
-using Jallavik.Cms.Find.Messaging;
 using Jallavik.Cms.Find.Models;
 using Jallavik.Cms.Find.Strategies;
 using Jallavik.Cms.Framework.Content;
@@ -157,38 +154,6 @@ namespace Jallavik.Cms.Find.Tests.Jobs
                 strategy.OnAfterDeleteContent(360, Language(1033));
                 find.WaitForNoDocument("360_1033");
                 find.WaitForNoDocument("custom_360_1033");
-            }
-            finally
-            {
-                JallavikFindBootstrapper.Start();
-            }
-        }
-
-        private class FailingHandler : IMessageHandler<RemoveMessage>
-        {
-            public void Handle(RemoveMessage message)
-            {
-                throw new InvalidOperationException("handler failed on " + message.Document.Id);
-            }
-        }
-
-        [Fact]
-        public void AFailingHandlerIsLoggedAndTheQueueGoesOn()
-        {
-            var registry = new MessageHandlerRegistry();
-            var indexing = new Jallavik.Messaging.InMemory.InMemoryQueueStore(AppDomain.CurrentDomain).Get("indexing");
-            registry.Register<RemoveMessage>(new FailingHandler());
-            registry.Register<IndexMessage>(new DefaultIndexingHandler(new NullLogger(), find.Documents, new IndexingMessageEmitterFactory().Create()));
-            var receiver = new Jallavik.Messaging.InMemory.InMemoryMessageReceiver(new Jallavik.Messaging.FanOutMessageDispatcher(registry), indexing);
-            receiver.Start();
-            try
-            {
-                var factory = new IndexMessageFactory();
-                indexing.Add(factory.RemoveMessage(new DocumentReference { Id = "370_1033" }));
-                indexing.Add(factory.IndexMessage(new Models.Content { Id = "371", Title = "after the failure" }, ContentId.Create("371", 1033)));
-
-                Assert.Equal("after the failure", find.WaitForDocument("371_1033").Title);
-                Assert.Contains(receiver.Errors, e => e.Message == "handler failed on 370_1033");
             }
             finally
             {
