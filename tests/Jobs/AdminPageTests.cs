@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.Serialization;
 using Jallavik.Cms.CoreService;
 using Jallavik.Cms.Find.EsyncNotification;
 using Jallavik.Cms.Find.Models;
@@ -27,8 +25,6 @@ namespace Jallavik.Cms.Find.Tests.Jobs
         {
             this.find = find;
             FindFixture.WaitForQueues();
-            typeof(CrawlExternalSite).GetMethod("LoadBaseUrl", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(FormatterServices.GetUninitializedObject(typeof(CrawlExternalSite)), null);
         }
 
         private static string Text(string id) => ApplicationServices.ResourceFactory.Create().Get(id);
@@ -134,6 +130,28 @@ namespace Jallavik.Cms.Find.Tests.Jobs
             Assert.DoesNotContain(Connectors(), c => (string)c["id"] == id);
             Assert.Null(Job(id));
             Assert.Equal(Text("IdBlank"), Assert.Throws<Exception>(() => CrawlExternalSite.DeleteConnector(" ")).Message);
+        }
+
+        [Fact]
+        public void PageMethodsRefuseAUserWhoIsNotAnAdministrator()
+        {
+            var id = (string)JObject.Parse(CrawlExternalSite.SaveConnector(Connector("Guarded 800", "crawler", "http://example.com/"))).GetValue("id");
+            CmsStore.UserId = 2;
+            try
+            {
+                Assert.Throws<UnauthorizedAccessException>(() => CrawlExternalSite.SaveConnector(Connector("Plain 800", "crawler", "http://example.com/")));
+                Assert.Throws<UnauthorizedAccessException>(() => CrawlExternalSite.StartConnectorJob(id));
+                Assert.Throws<UnauthorizedAccessException>(() => CrawlExternalSite.DeleteConnector(id));
+                Assert.Throws<UnauthorizedAccessException>(() => CrawlExternalSite.GetConnector());
+            }
+            finally
+            {
+                CmsStore.UserId = 1;
+            }
+
+            Assert.Equal("idle", (string)Job(id)["state"]);
+            Assert.Equal(new[] { "Guarded 800" }, Connectors().Select(c => (string)c["name"]).Where(n => n.EndsWith(" 800")));
+            CrawlExternalSite.DeleteConnector(id);
         }
 
         [Fact]

@@ -54,7 +54,7 @@ namespace Jallavik.Cms.Find.Web
 		private void LoadBaseUrl()
 		{
 			var configuration = EPiServer.Find.Configuration.GetConfiguration();
-			BaseUrl.Value = System.IO.Path.Combine(configuration.ServiceUrl, configuration.DefaultIndex);
+			BaseUrl.Value = configuration.ServiceUrl.TrimEnd('/') + "/" + configuration.DefaultIndex;
 		}
 
 		private Dictionary<string, string> LoadLabels()

@@ -41,12 +41,13 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
         [WebMethod]
         public static string SaveConnector(Connector param)
         {
+            InitializePageMethod();
             ValidateParam(param);
 
             string apiUrl = ConnectorApiUrl;
             if (!string.IsNullOrWhiteSpace(param.id))
             {
-                apiUrl = string.Format("{0}?id={1}", ConnectorApiUrl, param.id);
+                apiUrl = string.Format("{0}?id={1}", ConnectorApiUrl, Uri.EscapeDataString(param.id));
             }
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(apiUrl));
@@ -119,6 +120,7 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
         [ScriptMethod(UseHttpGet = true, ResponseFormat = ResponseFormat.Json)]
         public static string GetConnector(int size = 10, int page = 1)
         {
+            InitializePageMethod();
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("{0}?size={1}&from={2}", ConnectorApiUrl, size, (page - 1) * size)));
             request.Method = "GET";
             var httpResponse = (HttpWebResponse)request.GetResponse();
@@ -133,6 +135,7 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
         [ScriptMethod(UseHttpGet = true, ResponseFormat = ResponseFormat.Json)]
         public static string GetConnectorStatus()
         {
+            InitializePageMethod();
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("{0}/_admin/connector_job/status?size=1000", BaseUrl)));
             request.Method = "GET";
             var httpResponse = (HttpWebResponse)request.GetResponse();
@@ -146,9 +149,10 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
         [WebMethod]
         public static string DeleteConnector(string id)
         {
+            InitializePageMethod();
             if (!string.IsNullOrWhiteSpace(id))
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("{0}/{1}", ConnectorApiUrl, id)));
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("{0}/{1}", ConnectorApiUrl, Uri.EscapeDataString(id))));
                 request.Method = "DELETE";
                 var httpResponse = (HttpWebResponse)request.GetResponse();
                 using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
@@ -164,7 +168,8 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
         [WebMethod]
         public static string StartConnectorJob(string id)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("{0}/_admin/connector_job/start/{1}", BaseUrl, id)));
+            InitializePageMethod();
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("{0}/_admin/connector_job/start/{1}", BaseUrl, Uri.EscapeDataString(id))));
             request.Method = "GET";
             var httpResponse = (HttpWebResponse)request.GetResponse();
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
@@ -177,7 +182,8 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
         [WebMethod]
         public static string StopConnectorJob(string id)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("{0}/_admin/connector_job/stop/{1}", BaseUrl, id)));
+            InitializePageMethod();
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("{0}/_admin/connector_job/stop/{1}", BaseUrl, Uri.EscapeDataString(id))));
             request.Method = "GET";
             var httpResponse = (HttpWebResponse)request.GetResponse();
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
@@ -188,7 +194,7 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
         }
         private void EnsurePermissions()
         {
-            if (!this.HasPermission())
+            if (!HasPermission())
             {
                 Response.StatusCode = 401;
                 Response.StatusDescription = "Not authorized";
@@ -196,15 +202,26 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
             }
         }
 
-        private bool HasPermission()
+        // Page methods skip Page_Init: they check the user and load the URLs themselves.
+        private static void InitializePageMethod()
+        {
+            if (!HasPermission())
+            {
+                throw new UnauthorizedAccessException("Not authorized");
+            }
+
+            LoadBaseUrl();
+        }
+
+        private static bool HasPermission()
         {
             return ApplicationServices.UserService.GetCurrentUser().IsAdmin;
         }
 
-        private void LoadBaseUrl()
+        private static void LoadBaseUrl()
         {
             var configuration = EPiServer.Find.Configuration.GetConfiguration();
-            BaseUrl = System.IO.Path.Combine(configuration.ServiceUrl, configuration.DefaultIndex);
+            BaseUrl = configuration.ServiceUrl.TrimEnd('/') + "/" + configuration.DefaultIndex;
             ConnectorApiUrl = BaseUrl + "/_admin/connector/";
         }
 
