@@ -72,6 +72,7 @@ namespace Jallavik.Cms.Find.Tests.Jobs
             strategy.OnBeforeDeleteContent(330, Language(1053));
             strategy.OnAfterDeleteContent(330, Language(1053));
             strategy.OnBeforeDeleteContent(331, Language(-1));
+            new FindContentStrategy().OnBeforeDeleteContent(332, Language(1033));
             strategy.OnAfterDeleteContent(331, Language(-1));
 
             find.WaitForNoDocument("330_1053");

@@ -11,7 +11,13 @@ namespace Jallavik.Cms.Find.Tests.Rules
     {
         public List<object> Messages { get; } = new List<object>();
 
-        public void Emit(object message) => Messages.Add(message);
+        public void Emit(object message)
+        {
+            lock (Messages)
+            {
+                Messages.Add(message);
+            }
+        }
     }
 
     internal class RootFolderRepository : IJallavikFolderRepository

@@ -11,6 +11,7 @@ namespace Jallavik.Cms.Find.Strategies
     public class FindTagStrategy : TagStrategy
     {
         public static Dictionary<long, TagStrategyCache> TagCache;
+        private static readonly object TagCacheLock = new object();
 
         public FindTagStrategy()
             : base()
@@ -36,12 +37,15 @@ namespace Jallavik.Cms.Find.Strategies
 
         public override void OnDelete(long id, CmsEventArgs eventArgs)
         {
-            TagStrategyCache tagCacheData = TagCache[id];
-            foreach (long contentId in tagCacheData.ContentIds)
+            lock (TagCacheLock)
             {
-                ApplicationServices.ContentChangeTrigger.Update(new ContentId(contentId.ToString(), tagCacheData.LanguageId));
+                TagStrategyCache tagCacheData = TagCache[id];
+                foreach (long contentId in tagCacheData.ContentIds)
+                {
+                    ApplicationServices.ContentChangeTrigger.Update(new ContentId(contentId.ToString(), tagCacheData.LanguageId));
+                }
+                TagCache.Remove(id);
             }
-            TagCache.Remove(id);
         }
 
         public override void OnBeforeDelete(long id, CmsEventArgs eventArgs)
@@ -57,15 +61,18 @@ namespace Jallavik.Cms.Find.Strategies
                     GetLibraryItemsByIds(libContentIds).Select(x => x.Id).ToList();
                 contentIds.AddRange(librariesContentIds);
             }
-            if (TagCache == null)
+            lock (TagCacheLock)
             {
-                TagCache = new Dictionary<long, TagStrategyCache>();
+                if (TagCache == null)
+                {
+                    TagCache = new Dictionary<long, TagStrategyCache>();
+                }
+                TagCache[tag.Id] = new TagStrategyCache
+                {
+                    LanguageId = tag.LanguageId,
+                    ContentIds = contentIds
+                };
             }
-            TagCache.Add(tag.Id, new TagStrategyCache
-            {
-                LanguageId = tag.LanguageId,
-                ContentIds = contentIds
-            });
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Jallavik.Cms.Find.Strategies
     {
 		private ContentChangeTrigger trigger;
 		private IJallavikContentRepository contentRepository;
-		public static List<ContentData> DeletedContents;
+		public static List<ContentData> DeletedContents = new List<ContentData>();
 
 		public FindCatalogEntryStrategy() : this(null, null)
 		{
@@ -24,7 +24,6 @@ namespace Jallavik.Cms.Find.Strategies
 		{
 			this.trigger = trigger ?? ApplicationServices.ContentChangeTrigger;
 			this.contentRepository = contentRepository ?? ApplicationServices.ContentRepository;
-			DeletedContents = new List<ContentData>();
 		}
 
 		public override void OnAfterPublish(long entryId, CmsEventArgs args)
@@ -48,26 +47,32 @@ namespace Jallavik.Cms.Find.Strategies
 			{
 				contents.Add(new ContentData { Id = entryId, LanguageId = languageId });
 			}
-			foreach (ContentData content in contents)
+			lock (DeletedContents)
 			{
-				if (!DeletedContents.Any(x => x.Id == content.Id && x.LanguageId == content.LanguageId))
+				foreach (ContentData content in contents)
 				{
-					DeletedContents.Add(new ContentData { Id = content.Id, LanguageId = content.LanguageId });
+					if (!DeletedContents.Any(x => x.Id == content.Id && x.LanguageId == content.LanguageId))
+					{
+						DeletedContents.Add(new ContentData { Id = content.Id, LanguageId = content.LanguageId });
+					}
 				}
 			}
 		}
 
 		public override void OnAfterDelete(long entryId, CmsEventArgs args)
 		{
-			foreach (ContentData content in DeletedContents.Where(x => x.Id == entryId))
+			lock (DeletedContents)
 			{
-				Log.WriteStartMethod();
+				foreach (ContentData content in DeletedContents.Where(x => x.Id == entryId))
+				{
+					Log.WriteStartMethod();
 
-				trigger.Delete(ContentId.Create(content.Id.ToString(), content.LanguageId));
+					trigger.Delete(ContentId.Create(content.Id.ToString(), content.LanguageId));
 
-				Log.WriteEndMethod();
+					Log.WriteEndMethod();
+				}
+				DeletedContents.RemoveAll(x => x.Id == entryId);
 			}
-			DeletedContents.RemoveAll(x => x.Id == entryId);
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace Jallavik.Cms.Find.Strategies
 	{
 		private ContentChangeTrigger trigger;
 		private IJallavikContentRepository contentRepository;
-		public static List<ContentData> DeletedContents;
+		public static List<ContentData> DeletedContents = new List<ContentData>();
 
 		public FindContentStrategy() : this(null, null)
 		{
@@ -23,7 +23,6 @@ namespace Jallavik.Cms.Find.Strategies
 		{
 			this.trigger = trigger ?? ApplicationServices.ContentChangeTrigger;
 			this.contentRepository = contentRepository ?? ApplicationServices.ContentRepository;
-			DeletedContents = new List<ContentData>();
 		}
 
 		public override void OnAfterPublishContent(ContentData contentData, CmsEventArgs eventArgs)
@@ -47,26 +46,32 @@ namespace Jallavik.Cms.Find.Strategies
 			{
 				contents.Add(new ContentData {Id = id, LanguageId = languageId});
 			}
-			foreach (ContentData content in contents)
+			lock (DeletedContents)
 			{
-				if (!DeletedContents.Any(x => x.Id == content.Id && x.LanguageId == content.LanguageId))
+				foreach (ContentData content in contents)
 				{
-					DeletedContents.Add(new ContentData {Id = content.Id, LanguageId = content.LanguageId});
+					if (!DeletedContents.Any(x => x.Id == content.Id && x.LanguageId == content.LanguageId))
+					{
+						DeletedContents.Add(new ContentData {Id = content.Id, LanguageId = content.LanguageId});
+					}
 				}
 			}
 		}
 
 		public override void OnAfterDeleteContent(long id, CmsEventArgs eventArgs)
 		{
-			foreach (ContentData content in DeletedContents.Where(x => x.Id == id))
+			lock (DeletedContents)
 			{
-				Log.WriteStartMethod();
+				foreach (ContentData content in DeletedContents.Where(x => x.Id == id))
+				{
+					Log.WriteStartMethod();
 
-				trigger.Delete(ContentId.Create(content.Id.ToString(), content.LanguageId));
+					trigger.Delete(ContentId.Create(content.Id.ToString(), content.LanguageId));
 
-				Log.WriteEndMethod();
+					Log.WriteEndMethod();
+				}
+				DeletedContents.RemoveAll(x => x.Id == id);
 			}
-			DeletedContents.RemoveAll(x => x.Id == id);
 		}
 
 		public override void OnAfterUpdateContent(ContentData contentData, CmsEventArgs eventArgs)

@@ -14,7 +14,7 @@ namespace Jallavik.Cms.Find.Strategies
 	{
 		private ContentChangeTrigger trigger;
 		private IJallavikContentRepository contentRepository;
-		public static List<LibraryContentData> DeletedContents;
+		public static List<LibraryContentData> DeletedContents = new List<LibraryContentData>();
 
 		public FindLibraryStrategy() :
 			this(null, null)
@@ -25,7 +25,6 @@ namespace Jallavik.Cms.Find.Strategies
 		{
 			this.trigger = trigger ?? ApplicationServices.ContentChangeTrigger;
 			this.contentRepository = contentRepository ?? ApplicationServices.ContentRepository;
-			DeletedContents = new List<LibraryContentData>();
 		}
 
 		public override void OnAfterUpdate(LibraryData libraryData, CmsEventArgs eventArgs)
@@ -52,24 +51,30 @@ namespace Jallavik.Cms.Find.Strategies
 			if (libraryContents.Any())
 			{
 				ContentData content = libraryContents.First();
-				if (!DeletedContents.Any(x => x.Id == content.Id && x.LanguageId == content.LanguageId && x.LibraryId == id.ToString()))
+				lock (DeletedContents)
 				{
-					DeletedContents.Add(new LibraryContentData {Id = content.Id, LanguageId = content.LanguageId, LibraryId = id.ToString()});
+					if (!DeletedContents.Any(x => x.Id == content.Id && x.LanguageId == content.LanguageId && x.LibraryId == id.ToString()))
+					{
+						DeletedContents.Add(new LibraryContentData {Id = content.Id, LanguageId = content.LanguageId, LibraryId = id.ToString()});
+					}
 				}
 			}
 		}
 
 		public override void OnAfterDelete(long id, CmsEventArgs eventArgs)
 		{
-			foreach (LibraryContentData content in DeletedContents.Where(x => x.LibraryId == id.ToString()))
+			lock (DeletedContents)
 			{
-				Log.WriteStartMethod();
+				foreach (LibraryContentData content in DeletedContents.Where(x => x.LibraryId == id.ToString()))
+				{
+					Log.WriteStartMethod();
 
-				trigger.Delete(ContentId.Create(content.Id.ToString(), content.LanguageId));
+					trigger.Delete(ContentId.Create(content.Id.ToString(), content.LanguageId));
 
-				Log.WriteEndMethod();
+					Log.WriteEndMethod();
+				}
+				DeletedContents.RemoveAll(x => x.LibraryId == id.ToString());
 			}
-			DeletedContents.RemoveAll(x => x.LibraryId == id.ToString());
 		}
 	}
 }
