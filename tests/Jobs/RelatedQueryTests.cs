@@ -60,6 +60,15 @@ namespace Jallavik.Cms.Find.Tests.Jobs
         }
 
         [Fact]
+        public void AQueryWithAnAmpersandIsSentWhole()
+        {
+            related.Add(Query("salt & pepper", "seasoning"));
+
+            Assert.Contains("was duplicated", Assert.ThrowsAny<Exception>(() => related.Add(Query("salt & pepper", "seasoning"))).Message);
+            Assert.Equal(new[] { "seasoning" }, related.GetByQuery("salt & pepper").Select(q => q.Suggestion));
+        }
+
+        [Fact]
         public void ListsPageByLanguageAndGetByQueryPagesThroughAll()
         {
             new[] { "gong", "bell", "chime" }.ToList().ForEach(s => related.Add(Query("tamtam", s)));

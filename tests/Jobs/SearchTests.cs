@@ -115,6 +115,8 @@ namespace Jallavik.Cms.Find.Tests.Jobs
         [InlineData("(numbat OR wombat)", false, "411,412,414")]
         [InlineData("quokka ebtfolderidpath:\"/401/402/\"", false, "411")]
         [InlineData("quokka AND -ebbediscontinued:true", false, "410,411")]
+        [InlineData("quokka title:wombat", false, "411")]
+        [InlineData("quokka ebicontenttype1:1", false, "410")]
         public void QueryTextIsParsedIntoWordsPhrasesExclusionsGroupsAndFilters(string text, bool implicitAnd, string expected)
         {
             Assert.Equal(expected, Sorted(Search(text, c => c.ImplicitAnd = implicitAnd)));
@@ -237,6 +239,7 @@ namespace Jallavik.Cms.Find.Tests.Jobs
                 new object[] { new EqualsExpression(isPrivate, new BooleanValueExpression(false)), "410,414" },
                 new object[] { new NotEqualsExpression(isPrivate, new BooleanValueExpression(true)), "410,414" },
                 new object[] { new KeywordExpression("wombat split", KeywordMode.All), "411" },
+                new object[] { new KeywordExpression("wombat quokka wombat", KeywordMode.All), "411" },
                 new object[] { new KeywordExpression("wombat numbat", KeywordMode.Any), "411,412,414" },
                 new object[] { new KeywordExpression("only", KeywordMode.Any, title), "414" },
             };

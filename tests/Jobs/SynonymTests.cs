@@ -118,6 +118,26 @@ namespace Jallavik.Cms.Find.Tests.Jobs
         }
 
         [Fact]
+        public void SyncThatMeetsADuplicateKeepsEveryStoredSet()
+        {
+            // A set for all languages (0) is checked against every set, a set of one language only against its own.
+            var all = synonyms.Add(Set("mango", "manga").With(s => { s.LanguageId = 0; s.Id = new Guid("ffffffff-0000-0000-0000-000000000000"); }));
+            var one = synonyms.Add(Set("mango", "mangifera").With(s => s.Id = new Guid("00000000-0000-0000-0000-000000000001")));
+            try
+            {
+                Assert.Throws<DuplicateSynonymException>(() => synonyms.Sync());
+
+                Assert.Equal(new[] { "manga", "mango" }, Terms(synonyms.GetItem(all.Id)));
+                Assert.Equal(new[] { "mangifera", "mango" }, Terms(synonyms.GetItem(one.Id)));
+            }
+            finally
+            {
+                synonyms.DeleteSynonymSet(all.Id, 0, false);
+                synonyms.DeleteSynonymSet(one.Id, 1033, false);
+            }
+        }
+
+        [Fact]
         public void RepeatedTermOrTermOfAnotherSetOfTheLanguageIsADuplicate()
         {
             Assert.Throws<DuplicateSynonymException>(() => synonyms.Add(Set("oboe", "shawm", "Oboe ")));

@@ -49,8 +49,8 @@ namespace Jallavik.Cms.Find.Tests.Rules
             var categories = new TaxonomyAdapter().Adapt(new[] { sport, music }).ToList();
 
             Assert.Equal(
-                new[] { @"9100 \Topics \9100", @"9101 \Topics\Sport \9100\9101", @"9102 \Topics\Music \9100\9102" },
-                categories.Select(c => c.Id + " " + c.Path + " " + c.IdPath));
+                new[] { @"9100 Topics \Topics \9100", @"9101 Sport \Topics\Sport \9100\9101", @"9102 Music \Topics\Music \9100\9102" },
+                categories.Select(c => c.Id + " " + c.Name + " " + c.Path + " " + c.IdPath));
         }
 
         [Fact]

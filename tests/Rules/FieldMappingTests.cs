@@ -68,6 +68,18 @@ namespace Jallavik.Cms.Find.Tests.Rules
         }
 
         [Fact]
+        public void EndCharacterSkipsMissingCategoriesAndTags()
+        {
+            var content = new UnstructuredContent { Title = "Hello" };
+
+            FieldMappingUtility.AddEndCharacterToStringProperty(content);
+
+            Assert.Equal("Hello #", content.Title);
+            Assert.Null(content.Categories);
+            Assert.Null(content.Tags);
+        }
+
+        [Fact]
         public void EndCharacterIsRemovedFromTextsEndingWithIt()
         {
             var mapping = new ContentMapping { ebicontentid = "42 #", title = "Hello #", ebtdescription = "C#", hithighlightedsummary = "x # y" };

@@ -167,7 +167,7 @@ namespace Jallavik.Cms.Find.Mapping
                         AddEndCharacterToStringProperty(objProp);
                     }
                 }
-                if (property.PropertyType == typeof(IEnumerable<Models.TaxonomyCategory>))
+                if (property.PropertyType == typeof(IEnumerable<Models.TaxonomyCategory>) && property.GetValue(obj) != null)
                 {
                     IEnumerable<Models.TaxonomyCategory> categories = property.GetValue(obj) as IEnumerable<Models.TaxonomyCategory>;
                     List<Models.TaxonomyCategory> newCategories = new List<Models.TaxonomyCategory>();
@@ -178,7 +178,7 @@ namespace Jallavik.Cms.Find.Mapping
                     }
                     property.SetValue(obj, newCategories);
                 }
-                if (property.PropertyType == typeof(IEnumerable<Models.Tag>))
+                if (property.PropertyType == typeof(IEnumerable<Models.Tag>) && property.GetValue(obj) != null)
                 {
                     IEnumerable<Models.Tag> tags = property.GetValue(obj) as IEnumerable<Models.Tag>;
                     List<Models.Tag> newTags = new List<Models.Tag>();

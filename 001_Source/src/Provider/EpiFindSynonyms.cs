@@ -333,7 +333,6 @@ namespace Jallavik.Cms.Find.Provider
             // wipe out all find synonyms, and keep track of the synonym sets
             DeleteAllFindSynonyms();
             var synonymSets = GetList(-1);
-            DeleteAllDBSynonyms(synonymSets);
             AddSynonymsToDB(synonymSets);
         }
         #endregion
@@ -491,7 +490,11 @@ namespace Jallavik.Cms.Find.Provider
         {
             //insert into the find server, get the custom id, insert into the db
 
-            VerifyNoDuplicates(data);
+            // a caller that hands in its transaction has checked the set before it changed the table
+            if (transaction == null)
+            {
+                VerifyNoDuplicates(data);
+            }
 
             // if the set id is zero then this is a new set
             if (data.Id == Guid.Empty)
@@ -528,12 +531,12 @@ namespace Jallavik.Cms.Find.Provider
             }
             catch (Exception e)
             {
-                transaction.Rollback();
+                transaction?.Rollback();
                 throw new SynonymSetNotSavedException(e);
             }
             finally
             {
-                connection.Close();
+                connection?.Close();
             }
             return data;
         }
@@ -556,26 +559,21 @@ namespace Jallavik.Cms.Find.Provider
         }
 
         /// <summary>
-        /// Deletes all the synonyms from the sql database
-        /// </summary>
-        /// <param name="synonymSets">The synonym sets.</param>
-        private void DeleteAllDBSynonyms(List<SynonymSet> synonymSets)
-        {
-            foreach (var synonymSet in synonymSets)
-            {
-                DeleteSynonymSet(synonymSet.Id, synonymSet.LanguageId, false);
-            }
-        }
-
-        /// <summary>
-        /// Adds the synonyms to Database.
+        /// Adds the synonyms to Database again, each set in one transaction with the deletion of its old rows.
         /// </summary>
         /// <param name="synonymSets">The synonym sets.</param>
         private void AddSynonymsToDB(List<SynonymSet> synonymSets)
         {
             foreach (SynonymSet synonymSet in synonymSets)
             {
-                Add(synonymSet);
+                VerifyNoDuplicates(synonymSet);
+                using (SqlConnection conn = new SqlConnection(ConnectionString))
+                {
+                    conn.Open();
+                    SqlTransaction trans = conn.BeginTransaction();
+                    synonymSet.Terms.ForEach(term => DeleteTerm(term.Id, trans));
+                    AddSynonym(synonymSet, conn, trans);
+                }
             }
         }
 

@@ -63,7 +63,7 @@ namespace Jallavik.Cms.Find
 
             do
             {
-                foreach (var category in constructTaxonomyManager().GetList(criteria))
+                foreach (var category in constructTaxonomyManager().GetList(criteria) ?? new List<TaxonomyData>())
                 {
                     yield return category;
                 }

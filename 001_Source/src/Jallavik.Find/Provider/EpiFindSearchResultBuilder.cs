@@ -145,7 +145,11 @@ namespace Jallavik.Cms.Find.Provider
             var returnValue = 0.0;
 
             var value = this.row[property.Name];
-            if (value != null && !(value is DBNull) && !Double.TryParse(this.row[property.Name].ToString(), out returnValue))
+            if (value is Double number)
+            {
+                returnValue = number;
+            }
+            else if (value != null && !(value is DBNull) && !Double.TryParse(this.row[property.Name].ToString(), out returnValue))
             {
                 var enumerable = this.row[property.Name] as IEnumerable<Double>;
 
@@ -183,9 +187,9 @@ namespace Jallavik.Cms.Find.Provider
             var value = this.row[property.Name];
             if (value != null && !(value is DBNull))
             {
-                if (DateTime.TryParse(this.row[property.Name].ToString(), out returnValue))
+                if (value is DateTime date || DateTime.TryParse(this.row[property.Name].ToString(), out date))
                 {
-                    returnValue = ToLocalTime(returnValue);
+                    returnValue = ToLocalTime(date);
                 }
                 else
                 {                    

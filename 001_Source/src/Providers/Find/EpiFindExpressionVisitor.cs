@@ -333,7 +333,7 @@ namespace Jallavik.Cms.Find.Provider
 
             // hardcode parameter is x
             var fillterExp = Expression.Lambda<Func<Content, Filter>>(criteria, this.ParameterExpression);
-            this.Boosts.Add(fillterExp, (double)boostNumber.Value);
+            this.Boosts.Add(fillterExp, Convert.ToDouble(boostNumber.Value));
 
             this.Stack.Push(criteria);
 
@@ -527,7 +527,7 @@ namespace Jallavik.Cms.Find.Provider
                 Jallavik.Cms.Search.Expressions.Expression keywordExpression = null;
                 foreach (var keyword in keywords)
                 {
-                    if (keyword == keywords.First())
+                    if (keywordExpression == null)
                     {
                         keywordExpression = property.Contains(keyword);
                     }

@@ -38,7 +38,7 @@ namespace Jallavik.Cms.Find
                     Path = namePath, 
                     IdPath = idPath, 
                     Id = ids[i], 
-                    Name = cmsCategory.Name
+                    Name = names[i]
                 });
             }
 

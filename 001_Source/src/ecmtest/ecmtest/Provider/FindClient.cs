@@ -14,7 +14,7 @@ namespace Jallavik.Cms.Find.Provider
         public FindClient()
         {
             _client = new HttpClient();
-            _client.DefaultRequestHeaders.Add("If-Modified-Since", DateTime.UtcNow.ToString("r"));
+            _client.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue { NoCache = true };
             _client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
             _client.BaseAddress = new Uri(BaseAddress);
         }

@@ -426,7 +426,9 @@ namespace Jallavik.Cms.Find.Provider
                 return false;
             }
 
-            return !string.IsNullOrWhiteSpace(FieldMappingUtility.GetFieldNameWithType(field).Key);
+            // a list field's sub-field (Name, Text) maps to itself and is no field of the content
+            var key = FieldMappingUtility.GetFieldNameWithType(field).Key;
+            return !string.IsNullOrWhiteSpace(key) && key != field;
         }
 
         private ITypeSearch<Content> AddFilterToQuery(ITypeSearch<Content> query, string keywordText)
@@ -442,6 +444,13 @@ namespace Jallavik.Cms.Find.Provider
                         value = keywords.Last();
                         value = value.Replace("\"", string.Empty);
                         query = query.Filter(o => o.Folder.IdPath.PrefixCaseInsensitive(value));
+                        break;
+                    default:
+                        value = keywords.Last().Replace("\"", string.Empty);
+                        var property = Jallavik.Cms.Search.Expressions.PropertyExpression.CreateStringProperty(name);
+                        var type = FieldMappingUtility.GetFieldNameWithType(name).Value;
+                        query = this.HandleExpressionTree(query, type == typeof(string) || type == typeof(List<object>) ? property.Contains(value)
+                            : new Jallavik.Cms.Search.Expressions.EqualsExpression(property, new Jallavik.Cms.Search.Expressions.StringValueExpression(value)));
                         break;
                 }
             }

@@ -171,7 +171,7 @@ namespace Jallavik.Cms.Find.Provider
         /// <param name="keywords">The keywords used for searching.</param>
         public void AddSuggestedResults(List<string> keywords)
         {
-            if (keywords != null && keywords.Any())
+            if (keywords != null && keywords.Any() && this.suggestedResultsManager != null)
             {
                 List<SuggestedResultSet> suggestedResults = this.suggestedResultsManager.GetList(true);
                 if (suggestedResults != null)

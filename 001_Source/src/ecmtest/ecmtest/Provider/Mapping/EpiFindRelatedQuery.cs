@@ -207,7 +207,7 @@ namespace Jallavik.Cms.Find.Provider
             bool result = false;
             int size = 1000;
 
-            var response = GET<FindListResponse<RelatedQuery>>(string.Format("list?tags=languageId:{0}&query={1}&size={2}", data.LanguageId, data.Query, size)).Result;
+            var response = GET<FindListResponse<RelatedQuery>>(string.Format("list?tags=languageId:{0}&query={1}&size={2}", data.LanguageId, Uri.EscapeDataString(data.Query), size)).Result;
             if (response != null)
             {
                 if (!response.Status.Equals("ok", StringComparison.OrdinalIgnoreCase))
@@ -231,7 +231,7 @@ namespace Jallavik.Cms.Find.Provider
             int size = 1000;
             int page = 1;
 
-            var response = GET<FindListResponse<RelatedQuery>>(string.Format("list?query={0}&size={1}", query, size)).Result;
+            var response = GET<FindListResponse<RelatedQuery>>(string.Format("list?query={0}&size={1}", Uri.EscapeDataString(query), size)).Result;
             if (response != null)
             {
                 if (!response.Status.Equals("ok", StringComparison.OrdinalIgnoreCase))
@@ -248,11 +248,10 @@ namespace Jallavik.Cms.Find.Provider
                     page++;
                     int from = (page - 1) * size;
 
-                    response = GET<FindListResponse<RelatedQuery>>(string.Format("list?query={0}&size={1}&from={2}", query, size, from)).Result;
-                    if (response != null && response.Status.Equals("ok", StringComparison.OrdinalIgnoreCase))
+                    response = GET<FindListResponse<RelatedQuery>>(string.Format("list?query={0}&size={1}&from={2}", Uri.EscapeDataString(query), size, from)).Result;
+                    if (response != null && response.Status.Equals("ok", StringComparison.OrdinalIgnoreCase) && response.Hits?.Count > 0)
                     {
-                        if (response.Hits != null)
-                            result.AddRange(response.Hits);
+                        result.AddRange(response.Hits);
                     }
                     else
                     {
