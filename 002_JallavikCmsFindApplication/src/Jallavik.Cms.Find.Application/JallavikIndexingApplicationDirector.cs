@@ -263,7 +263,7 @@ namespace Jallavik.Cms.Find.Application
         private ContentModificationHandler CreateContentModificationHandler()
         {
             var contentRepository = CreateJallavikContentRepository();
-            var contentUpdateHistoryRepository = CreateJallavikUpdateContentRepository();
+            var contentUpdateHistoryRepository = CreateJallavikContentUpdateHistoryRepository();
             var processor = CreateContentProcessors(indexingMessageEmitter);
 
             return new ContentModificationHandler(contentChangeTrigger, contentRepository, contentUpdateHistoryRepository, indexingMessageEmitter, processor, Logger);
@@ -328,9 +328,9 @@ namespace Jallavik.Cms.Find.Application
             return new JallavikFrameworkContentRepository(ContentManagerFactory, LibraryFactory);
         }
 
-        private IJallavikContentUpdateHistoryRepository CreateJallavikUpdateContentRepository()
+        private IJallavikContentUpdateHistoryRepository CreateJallavikContentUpdateHistoryRepository()
         {
-            Logger.Information("JallavikMessaging", "CreateJallavikUpdateContentRepository", "");
+            Logger.Information("JallavikMessaging", "CreateJallavikContentUpdateHistoryRepository", "");
             return new ContentUpdateHistoryRepository();
         }
 
