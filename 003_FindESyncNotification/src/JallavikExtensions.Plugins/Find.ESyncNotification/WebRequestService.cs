@@ -11,9 +11,9 @@ namespace Jallavik.Cms.Find.EsyncNotification
     {
         public void IssueWebRequest(string Uri, NameValueCollection postValues)
         {
-            using (var wb = new WebClient())
+            using (var webClient = new WebClient())
             {
-                var response = wb.UploadValues(Uri, postValues);
+                webClient.UploadValues(Uri, postValues);
             }
         }
     }
