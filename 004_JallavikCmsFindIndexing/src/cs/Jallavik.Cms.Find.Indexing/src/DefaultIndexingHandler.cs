@@ -88,11 +88,11 @@ namespace Jallavik.Cms.Find.Indexing
 
 		private void RemoveChildren(DocumentReference parentDocumentReference)
 		{
-			var parentDesigntimeDocument = documentRepository.Get<IHaveReferences>(parentDocumentReference.Id);
+			var parentDocument = documentRepository.Get<IHaveReferences>(parentDocumentReference.Id);
 
-			if (HasChild(parentDesigntimeDocument))
+			if (HasChild(parentDocument))
 			{
-				indexingEmitter.Emit(messageFactory.RemoveMessage(parentDesigntimeDocument.Reference));
+				indexingEmitter.Emit(messageFactory.RemoveMessage(parentDocument.Reference));
 			}
 		}
 
