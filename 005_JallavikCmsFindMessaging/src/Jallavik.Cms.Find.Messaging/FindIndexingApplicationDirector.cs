@@ -45,8 +45,7 @@ namespace Jallavik.Cms.Find.Messaging
         private IMessageReceiver CreateIndexingMessageReceiver()
         {
             Logger.Information("FindMessaging", "CreateIndexingMessageReceiver", "");
-            var queue = GetIndexingQueue();
-            return CreateMessageReceiver(queue);
+            return CreateMessageReceiver(GetIndexingQueue());
         }
 
         private BlockingCollection<object> GetIndexingQueue()
@@ -60,24 +59,19 @@ namespace Jallavik.Cms.Find.Messaging
         private BlockingCollection<object> GetQueue(String queueName)
         {
             Logger.Information("FindMessaging", "GetQueue", "queue[" + queueName + "]");
-            var queueStore = new InMemoryQueueStore(AppDomain.CurrentDomain);
-            var queue = queueStore.Get(queueName);
-            return queue;
+            return new InMemoryQueueStore(AppDomain.CurrentDomain).Get(queueName);
         }
 
         private IMessageReceiver CreateMessageReceiver(BlockingCollection<object> queue)
         {
             Logger.Information("FindMessaging", "CreateMessageReceiver", "queue-hashcode=" + queue.GetHashCode());
-            var dispatcher = new FanOutMessageDispatcher(Registry);
-            var messageReceiver = new InMemoryMessageReceiver(dispatcher, queue);
-            return messageReceiver;
+            return new InMemoryMessageReceiver(new FanOutMessageDispatcher(Registry), queue);
         }
 
         private IMessageEmitter CreateIndexingMessageEmitter()
         {
             Logger.Information("FindMessaging", "CreateIndexingMessageEmitter", "");
-            var messageEmitterFactory = new IndexingMessageEmitterFactory();
-            return messageEmitterFactory.Create();
+            return new IndexingMessageEmitterFactory().Create();
         }
 
         private void RegisterMessageHandlers()
