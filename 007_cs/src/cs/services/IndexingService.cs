@@ -58,9 +58,7 @@ namespace Jallavik.Cms.Find.Services
 			foreach (var updateStatus in itemsToUpdate)
 			{
 				ContentUpdateHistoryRepository.ContentStatus parsedStatus;
-				var parsed = System.Enum.TryParse(updateStatus.Status, out parsedStatus);
-
-				if (!parsed)
+				if (!System.Enum.TryParse(updateStatus.Status, out parsedStatus))
 				{
 					contentTrigger.Add(new ContentId(updateStatus.ContentId.ToString(), updateStatus.LanguageId));
 					continue;
