@@ -61,9 +61,7 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
 
             using (var streamWriter = new StreamWriter(request.GetRequestStream()))
             {
-                string json = JsonConvert.SerializeObject(param);
-              
-                streamWriter.Write(json);
+                streamWriter.Write(JsonConvert.SerializeObject(param));
                 streamWriter.Flush();
                 streamWriter.Close();
             }
@@ -71,8 +69,7 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
             var httpResponse = (HttpWebResponse)request.GetResponse();
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
-                var result = streamReader.ReadToEnd();
-                return result;
+                return streamReader.ReadToEnd();
             }
         }
 
@@ -126,8 +123,7 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
             var httpResponse = (HttpWebResponse)request.GetResponse();
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
-                var result = streamReader.ReadToEnd();
-                return result;
+                return streamReader.ReadToEnd();
             }
         }
 
@@ -141,8 +137,7 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
             var httpResponse = (HttpWebResponse)request.GetResponse();
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
-                var result = streamReader.ReadToEnd();
-                return result;
+                return streamReader.ReadToEnd();
             }
         }
 
@@ -174,8 +169,7 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
             var httpResponse = (HttpWebResponse)request.GetResponse();
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
-                var result = streamReader.ReadToEnd();
-                return result;
+                return streamReader.ReadToEnd();
             }
         }
 
@@ -188,8 +182,7 @@ namespace Jallavik.Cms.Find.Web.EPiServerFind
             var httpResponse = (HttpWebResponse)request.GetResponse();
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
-                var result = streamReader.ReadToEnd();
-                return result;
+                return streamReader.ReadToEnd();
             }
         }
         private void EnsurePermissions()
