@@ -139,8 +139,8 @@ namespace Jallavik.Cms.Find.Provider
         public override void Visit(NotExpression expression)
         {
             expression.Expression.Accept(this);
-            var expression1 = this.Stack.Pop();
-            if (expression1 == null)
+            var operand = this.Stack.Pop();
+            if (operand == null)
             {
                 this.Stack.Push(null);
                 return;
@@ -153,7 +153,7 @@ namespace Jallavik.Cms.Find.Provider
                 return;
             }
 
-            var notMethodCall = Expression.Call(null, notMethodInfo, expression1);
+            var notMethodCall = Expression.Call(null, notMethodInfo, operand);
             this.Stack.Push(notMethodCall);
         }
 
@@ -163,23 +163,23 @@ namespace Jallavik.Cms.Find.Provider
             expression.Right.Accept(this);
 
             var valueExpression = this.Stack.Pop() as ConstantExpression;
-            var sortExpression = this.Stack.Pop() as MemberExpression;
-            if (sortExpression == null || valueExpression == null)
+            var memberExpression = this.Stack.Pop() as MemberExpression;
+            if (memberExpression == null || valueExpression == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var matchMethodInfo = GetMatchMethodByType(sortExpression.Type);
+            var matchMethodInfo = GetMatchMethodByType(memberExpression.Type);
             if (matchMethodInfo == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var matchMethodCall = Expression.Call(null, matchMethodInfo, sortExpression, valueExpression);
+            var matchMethodCall = Expression.Call(null, matchMethodInfo, memberExpression, valueExpression);
 
-            if (sortExpression.Member.Name == "IsPrivate")
+            if (memberExpression.Member.Name == "IsPrivate")
             {
                 this.Stack.Push(GetPrivateExpression(valueExpression, matchMethodCall));
             }
@@ -195,21 +195,21 @@ namespace Jallavik.Cms.Find.Provider
             expression.Right.Accept(this);
 
             var valueExpression = this.Stack.Pop() as ConstantExpression;
-            var sortExpression = this.Stack.Pop() as MemberExpression;
-            if (sortExpression == null || valueExpression == null)
+            var memberExpression = this.Stack.Pop() as MemberExpression;
+            if (memberExpression == null || valueExpression == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var matchMethodInfo = GetMatchMethodByType(sortExpression.Type);
+            var matchMethodInfo = GetMatchMethodByType(memberExpression.Type);
             if (matchMethodInfo == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var matchMethodCall = Expression.Call(null, matchMethodInfo, sortExpression, valueExpression);
+            var matchMethodCall = Expression.Call(null, matchMethodInfo, memberExpression, valueExpression);
 
             var notMethodInfo = typeof(Filter).GetMethod("op_LogicalNot", new[] { typeof(Filter) });
             if (notMethodInfo == null)
@@ -219,7 +219,7 @@ namespace Jallavik.Cms.Find.Provider
             }
 
             var notMethodCall = Expression.Call(null, notMethodInfo, matchMethodCall);
-            if (sortExpression.Member.Name == "IsPrivate")
+            if (memberExpression.Member.Name == "IsPrivate")
             {
                 this.Stack.Push(Expression.Call(null, notMethodInfo, GetPrivateExpression(valueExpression, matchMethodCall)));
             }
@@ -243,8 +243,8 @@ namespace Jallavik.Cms.Find.Provider
             if (fieldInfo.Value == typeof(List<object>))
             {
                 var listObjectInfo = FieldMappingUtility.GetListObjectSearchFieldByName(fieldInfo.Key);
-                var exp1 = GetPropertyExpressionByFieldName(listObjectInfo.SubFieldName, listObjectInfo.ParentFieldType);
-                this.Stack.Push(exp1);
+                var subFieldExp = GetPropertyExpressionByFieldName(listObjectInfo.SubFieldName, listObjectInfo.ParentFieldType);
+                this.Stack.Push(subFieldExp);
             }
             else
             {
@@ -254,9 +254,9 @@ namespace Jallavik.Cms.Find.Provider
             expression.Phrase.Accept(this);
 
             var valueExpression = this.Stack.Pop() as ConstantExpression;
-            var sortExpression = this.Stack.Pop() as MemberExpression;
+            var memberExpression = this.Stack.Pop() as MemberExpression;
             this.IsHandleContains = false;
-            if (sortExpression == null || valueExpression == null)
+            if (memberExpression == null || valueExpression == null)
             {
                 this.Stack.Push(null);
                 return;
@@ -299,21 +299,21 @@ namespace Jallavik.Cms.Find.Provider
             expression.Right.Accept(this);
 
             var valueExpression = this.Stack.Pop() as ConstantExpression;
-            var sortExpression = this.Stack.Pop() as MemberExpression;
-            if (sortExpression == null || valueExpression == null)
+            var memberExpression = this.Stack.Pop() as MemberExpression;
+            if (memberExpression == null || valueExpression == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var ltMethodInfo = typeof(Filters).GetMethod("LessThan", new[] { sortExpression.Type, sortExpression.Type });
+            var ltMethodInfo = typeof(Filters).GetMethod("LessThan", new[] { memberExpression.Type, memberExpression.Type });
             if (ltMethodInfo == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var ltMethodCall = Expression.Call(null, ltMethodInfo, sortExpression, valueExpression);
+            var ltMethodCall = Expression.Call(null, ltMethodInfo, memberExpression, valueExpression);
 
             this.Stack.Push(ltMethodCall);
         }
@@ -332,8 +332,8 @@ namespace Jallavik.Cms.Find.Provider
             }
 
             // hardcode parameter is x
-            var fillterExp = Expression.Lambda<Func<Content, Filter>>(criteria, this.ParameterExpression);
-            this.Boosts.Add(fillterExp, Convert.ToDouble(boostNumber.Value));
+            var filterExp = Expression.Lambda<Func<Content, Filter>>(criteria, this.ParameterExpression);
+            this.Boosts.Add(filterExp, Convert.ToDouble(boostNumber.Value));
 
             this.Stack.Push(criteria);
 
@@ -345,21 +345,21 @@ namespace Jallavik.Cms.Find.Provider
             expression.Right.Accept(this);
 
             var valueExpression = this.Stack.Pop() as ConstantExpression;
-            var sortExpression = this.Stack.Pop() as MemberExpression;
-            if (sortExpression == null || valueExpression == null)
+            var memberExpression = this.Stack.Pop() as MemberExpression;
+            if (memberExpression == null || valueExpression == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var gtMethodInfo = typeof(Filters).GetMethod("GreaterThan", new[] { sortExpression.Type, sortExpression.Type });
+            var gtMethodInfo = typeof(Filters).GetMethod("GreaterThan", new[] { memberExpression.Type, memberExpression.Type });
             if (gtMethodInfo == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var gtMethodCall = Expression.Call(null, gtMethodInfo, sortExpression, valueExpression);
+            var gtMethodCall = Expression.Call(null, gtMethodInfo, memberExpression, valueExpression);
 
             this.Stack.Push(gtMethodCall);
         }
@@ -370,30 +370,30 @@ namespace Jallavik.Cms.Find.Provider
             expression.Right.Accept(this);
 
             var valueExpression = this.Stack.Pop() as ConstantExpression;
-            var sortExpression = this.Stack.Pop() as MemberExpression;
-            if (sortExpression == null || valueExpression == null)
+            var memberExpression = this.Stack.Pop() as MemberExpression;
+            if (memberExpression == null || valueExpression == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var gtMethodInfo = typeof(Filters).GetMethod("GreaterThan", new[] { sortExpression.Type, sortExpression.Type });
+            var gtMethodInfo = typeof(Filters).GetMethod("GreaterThan", new[] { memberExpression.Type, memberExpression.Type });
             if (gtMethodInfo == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var gtMethodCall = Expression.Call(null, gtMethodInfo, sortExpression, valueExpression);
+            var gtMethodCall = Expression.Call(null, gtMethodInfo, memberExpression, valueExpression);
 
-            var matchMethodInfo = GetMatchMethodByType(sortExpression.Type);
+            var matchMethodInfo = GetMatchMethodByType(memberExpression.Type);
             if (matchMethodInfo == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var matchMethodCall = Expression.Call(null, matchMethodInfo, sortExpression, valueExpression);
+            var matchMethodCall = Expression.Call(null, matchMethodInfo, memberExpression, valueExpression);
 
             var orMethodInfo = typeof(Filter).GetMethod("op_BitwiseOr", new[] { typeof(Filter), typeof(Filter) });
             if (orMethodInfo == null)
@@ -412,30 +412,30 @@ namespace Jallavik.Cms.Find.Provider
             expression.Right.Accept(this);
 
             var valueExpression = this.Stack.Pop() as ConstantExpression;
-            var sortExpression = this.Stack.Pop() as MemberExpression;
-            if (sortExpression == null || valueExpression == null)
+            var memberExpression = this.Stack.Pop() as MemberExpression;
+            if (memberExpression == null || valueExpression == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var ltMethodInfo = typeof(Filters).GetMethod("LessThan", new[] { sortExpression.Type, sortExpression.Type });
+            var ltMethodInfo = typeof(Filters).GetMethod("LessThan", new[] { memberExpression.Type, memberExpression.Type });
             if (ltMethodInfo == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var ltMethodCall = Expression.Call(null, ltMethodInfo, sortExpression, valueExpression);
+            var ltMethodCall = Expression.Call(null, ltMethodInfo, memberExpression, valueExpression);
 
-            var matchMethodInfo = GetMatchMethodByType(sortExpression.Type);
+            var matchMethodInfo = GetMatchMethodByType(memberExpression.Type);
             if (matchMethodInfo == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var matchMethodCall = Expression.Call(null, matchMethodInfo, sortExpression, valueExpression);
+            var matchMethodCall = Expression.Call(null, matchMethodInfo, memberExpression, valueExpression);
 
             var orMethodInfo = typeof(Filter).GetMethod("op_BitwiseOr", new[] { typeof(Filter), typeof(Filter) });
             if (orMethodInfo == null)
@@ -451,14 +451,14 @@ namespace Jallavik.Cms.Find.Provider
         public override void Visit(IsNotNullExpression expression)
         {
             expression.Property.Accept(this);
-            var expression1 = this.Stack.Pop();
-            if (expression1 == null)
+            var propertyExpression = this.Stack.Pop();
+            if (propertyExpression == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var methodInfo = typeof(Filters).GetMethod("Exists", new[] { expression1.Type });
+            var methodInfo = typeof(Filters).GetMethod("Exists", new[] { propertyExpression.Type });
            
             if (methodInfo == null)
             {
@@ -466,28 +466,28 @@ namespace Jallavik.Cms.Find.Provider
                 return;
             }
 
-            var methodCall = Expression.Call(null, methodInfo, expression1);
+            var methodCall = Expression.Call(null, methodInfo, propertyExpression);
             this.Stack.Push(methodCall);
         }
 
         public override void Visit(IsNullExpression expression)
         {
             expression.Property.Accept(this);
-            var expression1 = this.Stack.Pop();
-            if (expression1 == null)
+            var propertyExpression = this.Stack.Pop();
+            if (propertyExpression == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var methodInfo = typeof(Filters).GetMethod("Exists", new[] { expression1.Type });
+            var methodInfo = typeof(Filters).GetMethod("Exists", new[] { propertyExpression.Type });
             if (methodInfo == null)
             {
                 this.Stack.Push(null);
                 return;
             }
 
-            var methodCall = Expression.Call(null, methodInfo, expression1);
+            var methodCall = Expression.Call(null, methodInfo, propertyExpression);
             var notMethodInfo = typeof(Filter).GetMethod("op_LogicalNot", new[] { typeof(Filter) });
             if (notMethodInfo == null)
             {
@@ -519,7 +519,7 @@ namespace Jallavik.Cms.Find.Provider
                 };
             var orMethodInfo = typeof(Filter).GetMethod("op_BitwiseOr", new[] { typeof(Filter), typeof(Filter) });
 
-            MethodCallExpression expression1 = null;
+            MethodCallExpression combinedFilter = null;
             var keywords = expression.Phrase.Value.Split(' ').ToList();
             
             foreach (var property in properties)
@@ -546,17 +546,17 @@ namespace Jallavik.Cms.Find.Provider
                 }
                 
                 keywordExpression.Accept(this);
-                var expression2 = this.Stack.Pop() as MethodCallExpression;
+                var propertyFilter = this.Stack.Pop() as MethodCallExpression;
                 if (property == properties.First())
                 {
-                    expression1 = expression2;
+                    combinedFilter = propertyFilter;
                     continue;
                 }
 
-                expression1 = Expression.Call(null, orMethodInfo, expression1, expression2);
+                combinedFilter = Expression.Call(null, orMethodInfo, combinedFilter, propertyFilter);
             }
 
-            this.Stack.Push(expression1);
+            this.Stack.Push(combinedFilter);
         }
 
         public override void Visit(ScopeExpression expression)
@@ -623,14 +623,14 @@ namespace Jallavik.Cms.Find.Provider
 
         private void HandleValue<T>(ValueExpression<T> expression)
         {
-            var sortExpression = this.Stack.Peek() as MemberExpression;
-            if (sortExpression == null)
+            var memberExpression = this.Stack.Peek() as MemberExpression;
+            if (memberExpression == null)
             {
                 this.Stack.Push(Expression.Constant(expression.Value));
                 return;
             }
 
-            if (sortExpression.Type == null)
+            if (memberExpression.Type == null)
             {
                 this.Stack.Push(null);
                 return;
@@ -639,16 +639,16 @@ namespace Jallavik.Cms.Find.Provider
             if (this.IsHandleContains)
             {
                 var value = expression.Value + " ";
-                this.Stack.Push(Expression.Constant(Convert.ChangeType(value, sortExpression.Type)));
+                this.Stack.Push(Expression.Constant(Convert.ChangeType(value, memberExpression.Type)));
             }
-            else if (sortExpression.Type == typeof(string))
+            else if (memberExpression.Type == typeof(string))
             {
                 string value = FieldMappingUtility.AddEndCharacterToString(expression.Value.ToString());
-                this.Stack.Push(Expression.Constant(Convert.ChangeType(value, sortExpression.Type)));
+                this.Stack.Push(Expression.Constant(Convert.ChangeType(value, memberExpression.Type)));
             }
             else
             {
-                this.Stack.Push(Expression.Constant(Convert.ChangeType(expression.Value, sortExpression.Type)));
+                this.Stack.Push(Expression.Constant(Convert.ChangeType(expression.Value, memberExpression.Type)));
             }
         }
 
@@ -666,14 +666,14 @@ namespace Jallavik.Cms.Find.Provider
 
         private Expression GetPrivateExpression(ConstantExpression valueExpression, MethodCallExpression methodCall)
         {
-            var isProExp = GetPropertyExpressionByFieldName("Folder.IsPrivate", typeof(Content));
-            var matchMethodInfo = GetMatchMethodByType(isProExp.Type);
+            var isPrivateExp = GetPropertyExpressionByFieldName("Folder.IsPrivate", typeof(Content));
+            var matchMethodInfo = GetMatchMethodByType(isPrivateExp.Type);
             if (matchMethodInfo == null)
             {
                 this.Stack.Push(null);
                 return null;
             }
-            var matchMethodCall = Expression.Call(null, matchMethodInfo, isProExp, valueExpression);
+            var matchMethodCall = Expression.Call(null, matchMethodInfo, isPrivateExp, valueExpression);
 
             var methodInfo = typeof(Filter).GetMethod(Convert.ToBoolean(valueExpression.Value)? "op_BitwiseOr": "op_BitwiseAnd", new[] { typeof(Filter), typeof(Filter) });
             if (methodInfo == null)
@@ -681,9 +681,7 @@ namespace Jallavik.Cms.Find.Provider
                 return null;
             }
 
-            var orMethodCall = Expression.Call(null, methodInfo, matchMethodCall,methodCall);
-
-            return orMethodCall;
+            return Expression.Call(null, methodInfo, matchMethodCall,methodCall);
         }
 
 

@@ -37,8 +37,7 @@ namespace Jallavik.Cms.Find.Adapters
 
         public AssetPath GetAssetPath(ContentData content)
         {
-            Asset asset = new Asset();
-            Asset adaption = contentAdapter.Adapt<Asset>(content, asset);
+            Asset adaption = contentAdapter.Adapt<Asset>(content, new Asset());
 
             return AssetPath.Create(adaption.Folder.IdPath, content.AssetData.Id, content.AssetData.FileExtension);
         }

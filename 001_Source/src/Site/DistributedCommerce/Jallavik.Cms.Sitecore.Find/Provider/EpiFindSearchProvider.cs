@@ -100,7 +100,7 @@ namespace Jallavik.Cms.Find.Provider
 
             var responseBuilder = new EpiFindQueryResponseBuilder(this.Settings, criteria, SuggestedResults);
             responseBuilder.AddPagingInfo(criteria.PagingInfo, response.TotalMatching);
-            responseBuilder.AddReleventResults(response.Hits.Select(o => o.Document).ToList());
+            responseBuilder.AddRelevantResults(response.Hits.Select(o => o.Document).ToList());
             this.AddRelatedQuery(responseBuilder, criteria.QueryText);
 
             if (criteria.IncludeSuggestedResults)
@@ -269,8 +269,8 @@ namespace Jallavik.Cms.Find.Provider
                 }
                 else if (searchKeyword.StartsWith("-"))
                 {
-                    var exception = searchKeyword.TrimStart('-');
-                    queryText = $"{queryText}-*{exception}* ";
+                    var excludedKeyword = searchKeyword.TrimStart('-');
+                    queryText = $"{queryText}-*{excludedKeyword}* ";
                     and = false;
                 }
                 else if (searchKeyword.StartsWith("(") && searchKeyword.EndsWith(")"))
@@ -371,8 +371,8 @@ namespace Jallavik.Cms.Find.Provider
                     else
                     {
                         // search keywords with special characters removed
-                        var specalCharacterTexts = Regex.Matches(Utility.RemoveSpecialCharaterFromString(keywordText), @"[\""].+?[\""]|[(].+?[)]|[^ ]+").Cast<Match>().Select(m => m.Value).ToList();
-                        searchKeywords.AddRange(specalCharacterTexts);
+                        var specialCharacterTexts = Regex.Matches(Utility.RemoveSpecialCharacterFromString(keywordText), @"[\""].+?[\""]|[(].+?[)]|[^ ]+").Cast<Match>().Select(m => m.Value).ToList();
+                        searchKeywords.AddRange(specialCharacterTexts);
 
                         // keywords with special characters kept
                         var tempwords = Regex.Matches(keywordText, @"[\""].+?[\""]|[(].+?[)]|[^ ]+").Cast<Match>().Select(m => m.Value).ToList();
@@ -391,15 +391,13 @@ namespace Jallavik.Cms.Find.Provider
             {
                 if (keyword.StartsWith("\"") && keyword.EndsWith("\""))
                 {
-                    var temp = keyword.TrimStart("\"".ToCharArray()).TrimEnd("\"".ToCharArray()).Split(' ').ToList();
-                    suggestedResultKeywords.AddRange(temp);
+                    suggestedResultKeywords.AddRange(keyword.TrimStart("\"".ToCharArray()).TrimEnd("\"".ToCharArray()).Split(' ').ToList());
                 }
                 else if (!keyword.StartsWith("-"))
                 {
                     if (keyword.StartsWith("(") && keyword.EndsWith(")"))
                     {
-                        var temp = keyword.TrimStart('(').TrimEnd(')').Split(' ').Where(p => !string.IsNullOrWhiteSpace(p) && p.ToLowerInvariant() != "or").ToList();
-                        suggestedResultKeywords.AddRange(temp);
+                        suggestedResultKeywords.AddRange(keyword.TrimStart('(').TrimEnd(')').Split(' ').Where(p => !string.IsNullOrWhiteSpace(p) && p.ToLowerInvariant() != "or").ToList());
                     }
                     else
                     {
