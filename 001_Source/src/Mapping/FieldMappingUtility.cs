@@ -211,9 +211,9 @@ namespace Jallavik.Cms.Find.Mapping
             }
         }
 
-        public static String AddEndCharacterToString(String phase)
+        public static String AddEndCharacterToString(String phrase)
         {
-            return phase + EndCharacter;
+            return phrase + EndCharacter;
         }
 
         public static Expression<Func<TClass, String>> GetStringFieldSelector<TClass>(String propertyName, Type propertyType)

@@ -29,7 +29,7 @@ namespace Jallavik.Cms.Find.Mapping
         /// </summary>
         public void AddMapping<TResult>(ITypeMapping<TResult> mapping)
         {
-           mappings.Push((IMappable<ContentData>)mapping);
+           mappings.Push(mapping);
         }
 
         /// <summary>

@@ -96,8 +96,7 @@ namespace Jallavik.Cms.Find.Provider
             var info = ObjectFactory.GetRequestInfoProvider().GetRequestInformation();
             _connectionStringBuilder = new SqlConnectionStringBuilder(info.ConnectionString);
 
-            var reader = new SearchServerSettingsManager();
-            _searchSettings = reader.GetItem();
+            _searchSettings = new SearchServerSettingsManager().GetItem();
         }
 
         /// <summary>

@@ -103,10 +103,10 @@ namespace Jallavik.Cms.Find
                 {
                     connection.Open();
 
-                    using (SqlCommand updateContentHistoryCommand = new SqlCommand(DeleteContentHistoryQuery, connection))
+                    using (SqlCommand deleteContentHistoryCommand = new SqlCommand(DeleteContentHistoryQuery, connection))
                     {
-                        updateContentHistoryCommand.CommandType = CommandType.Text;
-                        updateContentHistoryCommand.ExecuteNonQuery();
+                        deleteContentHistoryCommand.CommandType = CommandType.Text;
+                        deleteContentHistoryCommand.ExecuteNonQuery();
                     }
                 }
                 catch (Exception)

@@ -32,9 +32,7 @@ namespace Jallavik.Cms.Find
 
         public T Adapt<T>(ContentData contentData, T content) where T : Models.Content
         {
-            var localContent = content as Models.Content;
-
-            localContent.Id = contentData.Id.ToString();
+            content.Id = contentData.Id.ToString();
             content.Language = contentData.LanguageId;
             content.Title = contentData.Title;
             content.Summary = contentData.Teaser;

@@ -26,14 +26,14 @@ namespace Jallavik.Cms.Find
 
         public IEnumerable<Models.Content> GetByCategory(TaxonomyId identifier)
         {
-            var contentType = client.Search<Models.Content>()
+            var query = client.Search<Models.Content>()
                 .Filter(x => x.Categories.MatchItem(c => c.Id.Match(identifier.Id.ToString())));
 
             SearchResults<Models.Content> result;
             var page = 0;
             do
             {
-                result = contentType.Skip(page * PageSize).Take(PageSize).GetResult();
+                result = query.Skip(page * PageSize).Take(PageSize).GetResult();
                 foreach (var item in result)
                 {
                     yield return item;

@@ -1,7 +1,6 @@
 using Jallavik.Messaging;
 using Jallavik.Messaging.InMemory;
 using System;
-using System.Collections.Concurrent;
 
 namespace Jallavik.Cms.Find
 {
@@ -16,7 +15,7 @@ namespace Jallavik.Cms.Find
 
         public IMessageEmitter Create()
         {
-            return new InMemoryMessageEmitter((BlockingCollection<object>)this.queueStore.Get("modification"));
+            return new InMemoryMessageEmitter(this.queueStore.Get("modification"));
         }
     }
 }

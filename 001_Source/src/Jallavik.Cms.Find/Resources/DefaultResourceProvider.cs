@@ -21,16 +21,16 @@ namespace Jallavik.Cms.Find.Resources
 
         public Dictionary<string, string> GetAllResources()
         {
-            Dictionary<string, string> allResoureces = new Dictionary<string, string>();
+            Dictionary<string, string> allResources = new Dictionary<string, string>();
 
             ResourceSet resourcesSet = this.resourceManager.GetResourceSet(CultureInfo.CurrentUICulture, true, true);
 
             foreach (System.Collections.DictionaryEntry resource in resourcesSet)
             {
-                allResoureces.Add(resource.Key.ToString(), resource.Value.ToString());
+                allResources.Add(resource.Key.ToString(), resource.Value.ToString());
             }
 
-            return allResoureces;
+            return allResources;
 
         }
     }

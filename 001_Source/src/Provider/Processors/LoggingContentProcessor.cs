@@ -41,7 +41,7 @@ namespace Jallavik.Cms.Find.Processors
             }
             else
             {
-                logger.Information(processorName, "Process", string.Format("Begin: ID: {0} LanguageID: {1}", ((CmsData<ContentBaseData>)content).Id, ((ContentBaseData)content).LanguageId));
+                logger.Information(processorName, "Process", string.Format("Begin: ID: {0} LanguageID: {1}", content.Id, content.LanguageId));
             }
 
             processor.Process(content);
@@ -52,7 +52,7 @@ namespace Jallavik.Cms.Find.Processors
             }
             else
             {
-                logger.Information(processorName, "Process", string.Format("End: ID: {0} LanguageID: {1}", ((CmsData<ContentBaseData>)content).Id, ((ContentBaseData)content).LanguageId));
+                logger.Information(processorName, "Process", string.Format("End: ID: {0} LanguageID: {1}", content.Id, content.LanguageId));
             }
         }
     }

@@ -26,8 +26,6 @@ namespace Jallavik.Cms.Find.Handlers
         {
             logger.Information(nameof(TaxonomyDeletedModificationHandler), nameof(Handle), "TaxonomyDeletedMessage: ID " + message.Category);
 
-            var crawler = new CmsTaxonomyCrawler();
-
             crawler.Crawl(message.Category)
                 .TraverseContentWith(categoryId => contentRepository.GetByCategory(categoryId).Select(CreateContentId))
                 .HandleContent(contentId => contentChangeTrigger.Update(contentId))

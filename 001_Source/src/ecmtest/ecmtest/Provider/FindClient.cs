@@ -54,9 +54,7 @@ namespace Jallavik.Cms.Find.Provider
                         NullValueHandling = NullValueHandling.Ignore
                     , MissingMemberHandling = MissingMemberHandling.Ignore
                     };
-                    var o = JsonConvert.DeserializeObject<T>(await Content.ReadAsStringAsync(), settings);
-
-                    return o;
+                    return JsonConvert.DeserializeObject<T>(await Content.ReadAsStringAsync(), settings);
                 }
             }
         }
@@ -75,9 +73,7 @@ namespace Jallavik.Cms.Find.Provider
                             , MissingMemberHandling = MissingMemberHandling.Ignore
                             , ContractResolver = new CamelCasePropertyNamesContractResolver()
                         };
-                        var o = JsonConvert.DeserializeObject<T1>(await Content.ReadAsStringAsync(), settings);
-
-                        return o;
+                        return JsonConvert.DeserializeObject<T1>(await Content.ReadAsStringAsync(), settings);
                     }
                 }
             }
@@ -96,9 +92,7 @@ namespace Jallavik.Cms.Find.Provider
                         NullValueHandling = NullValueHandling.Ignore
                         , MissingMemberHandling = MissingMemberHandling.Ignore
                     };
-                    var o = JsonConvert.DeserializeObject<T>(await Content.ReadAsStringAsync(), settings);
-
-                    return o;
+                    return JsonConvert.DeserializeObject<T>(await Content.ReadAsStringAsync(), settings);
                 }
             }
         }

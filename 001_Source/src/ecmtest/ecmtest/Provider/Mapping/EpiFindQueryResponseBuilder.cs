@@ -66,7 +66,7 @@ namespace Jallavik.Cms.Find.Provider
         /// Adds relevant results to the response data using the result set from an EPiServer.Find query.
         /// </summary>
         /// <param name="resultSet">A set of indexed content from an EPiServer.Find query.</param>
-        public void AddReleventResults(List<ContentMapping> resultSet)
+        public void AddRelevantResults(List<ContentMapping> resultSet)
         {
             if (resultSet != null)
             {
@@ -210,10 +210,10 @@ namespace Jallavik.Cms.Find.Provider
         private IEnumerable<bool> ToBooleanEnumerable(object fieldValue)
         {
             List<bool> items = new List<bool>();
-            IEnumerable<object> fieldValueAsEnurable = fieldValue as IEnumerable<object>;
-            if (fieldValueAsEnurable != null)
+            IEnumerable<object> fieldValueAsEnumerable = fieldValue as IEnumerable<object>;
+            if (fieldValueAsEnumerable != null)
             {
-                foreach (object item in fieldValueAsEnurable)
+                foreach (object item in fieldValueAsEnumerable)
                 {
                     if (item == null)
                     {
@@ -231,10 +231,10 @@ namespace Jallavik.Cms.Find.Provider
         private IEnumerable<long> ToIntegerEnumerable(object fieldValue)
         {
             List<long> items = new List<long>();
-            IEnumerable<object> fieldValueAsEnurable = fieldValue as IEnumerable<object>;
-            if (fieldValueAsEnurable != null)
+            IEnumerable<object> fieldValueAsEnumerable = fieldValue as IEnumerable<object>;
+            if (fieldValueAsEnumerable != null)
             {
-                foreach (object item in fieldValueAsEnurable)
+                foreach (object item in fieldValueAsEnumerable)
                 {
                     if (item == null)
                     {
@@ -252,10 +252,10 @@ namespace Jallavik.Cms.Find.Provider
         private IEnumerable<double> ToDecimalEnumerable(object fieldValue)
         {
             List<double> items = new List<double>();
-            IEnumerable<object> fieldValueAsEnurable = fieldValue as IEnumerable<object>;
-            if (fieldValueAsEnurable != null)
+            IEnumerable<object> fieldValueAsEnumerable = fieldValue as IEnumerable<object>;
+            if (fieldValueAsEnumerable != null)
             {
-                foreach (object item in fieldValueAsEnurable)
+                foreach (object item in fieldValueAsEnumerable)
                 {
                     if (item == null)
                     {
@@ -273,10 +273,10 @@ namespace Jallavik.Cms.Find.Provider
         private IEnumerable<DateTime> ToDateEnumerable(object fieldValue)
         {
             List<DateTime> items = new List<DateTime>();
-            IEnumerable<object> fieldValueAsEnurable = fieldValue as IEnumerable<object>;
-            if (fieldValueAsEnurable != null)
+            IEnumerable<object> fieldValueAsEnumerable = fieldValue as IEnumerable<object>;
+            if (fieldValueAsEnumerable != null)
             {
-                foreach (object item in fieldValueAsEnurable)
+                foreach (object item in fieldValueAsEnumerable)
                 {
                     if (item == null)
                     {
@@ -294,10 +294,10 @@ namespace Jallavik.Cms.Find.Provider
         private IEnumerable<string> ToStringEnumerable(object fieldValue)
         {
             List<string> items = new List<string>();
-            IEnumerable<object> fieldValueAsEnurable = fieldValue as IEnumerable<object>;
-            if (fieldValueAsEnurable != null)
+            IEnumerable<object> fieldValueAsEnumerable = fieldValue as IEnumerable<object>;
+            if (fieldValueAsEnumerable != null)
             {
-                foreach (object item in fieldValueAsEnurable)
+                foreach (object item in fieldValueAsEnumerable)
                 {
                     if (item == null)
                     {
