@@ -1,6 +1,10 @@
+using Jallavik.Cms.Find.Mapping;
+using EPiServer.Find;
 using EPiServer.Find.Framework;
 using System;
 using System.Collections.Generic;
+using System.Xml.Serialization;
+using Jallavik.Cms.Find.Resources;
 
 namespace Jallavik.Cms.Find.Models
 {
