@@ -15,7 +15,7 @@ if [ -e "$RUN/find.pid" ]; then echo "already running; stop it with $EXAMPLE/sto
 (cd "$ROOT" && dotnet build)
 mkdir -p "$SITE/bin" "$SITE/EPiServerFind" "$RUN/temp"
 cp -r "$ROOT"/src/bin/Debug/net48/* "$SITE/bin/"
-cp "$ROOT/009_Admin/src/Admin/EPiServerFindAdmin.aspx" "$ROOT"/009_Admin/src/Jallavik.Cms.Find.Web/Admin/*.as[ph]x "$SITE/EPiServerFind/"
+cp "$ROOT/src/Web/EPiServerFindAdmin.aspx" "$ROOT"/src/Web/EPiServerFind/*.as[ph]x "$SITE/EPiServerFind/"
 rm -f "$SITE"/App_Data/example.sqlite*
 
 cat > "$RUN/nginx.conf" <<CONF
